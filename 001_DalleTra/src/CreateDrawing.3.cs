@@ -1,0 +1,385 @@
+using CADSharpTools;
+using Serilog;
+using SolidWorks.Interop.sldworks;
+using SolidWorks.Interop.swconst;
+using System;
+using System.Collections.Generic;
+
+namespace DalleTra
+{
+    partial class CreateDrawing
+    {
+        /// <summary>
+        /// Returns the new line, or null if any step fails. Failures are logged, not thrown.
+        /// </summary>
+        private static SketchSegment CreateDatumLine(SldWorks swApp, ModelDoc2 drawModel, View view, double[] startPoint, double[] endPoint, string sketchPointName)
+        {
+            SketchManager ом = null;
+            try
+            {
+                DrawingDoc ндрДок = (DrawingDoc)drawModel;
+                ом = drawModel.SketchManager;
+                // AddToDB makes CreateLine add the segment directly without snapping to nearby
+                // geometry. The finally block always turns it off again, even on early returns.
+                ом.AddToDB = true;
+                SelectData данВыб = ((SelectionMgr)drawModel.SelectionManager).CreateSelectData();
+                данВыб.View = view;
+                MathUtility мУт = swApp.GetMathUtility();
+                // Line coordinates must be in the view sketch's own space, so both endpoints are
+                // mapped through this transform. Z is zeroed afterwards to keep the line in the
+                // sketch plane.
+                MathTransform мТрансф = ((Sketch)view.GetSketch()).ModelToSketchTransform;
+                MathPoint мТочка = мУт.CreatePoint(startPoint);
+                мТочка = мТочка.MultiplyTransform(мТрансф);
+                startPoint = мТочка.ArrayData;
+                startPoint[2] = 0;
+                мТочка = мУт.CreatePoint(endPoint);
+                мТочка = мТочка.MultiplyTransform(мТрансф);
+                endPoint = мТочка.ArrayData;
+                endPoint[2] = 0;
+                // The view is activated before CreateLine, so the line is drawn in this view's
+                // sketch.
+                if (!ндрДок.ActivateView(view.Name))
+                {
+                    Log.Logger.Warning("ERROR: Failed to activate view '" + view.Name + "' to create datum line.");
+                    return null;
+                }
+                SketchSegment отрез = ом.CreateLine(startPoint[0], startPoint[1], startPoint[2],
+                                                    endPoint[0], endPoint[1], endPoint[2]);
+                if (отрез == null)
+                {
+                    Log.Logger.Warning("ERROR: Failed to create datum line in view '" + view.Name + "'.");
+                    return null;
+                }
+                drawModel.ClearSelection2(true);
+                if (sketchPointName != null)
+                {
+                    // The point is selected first, and the line is appended with Select4(true,
+                    // ...). The coincident relation needs both items in the selection at once.
+                    if (!drawModel.Extension.SelectByID2(
+                                                sketchPointName,
+                                                "EXTSKETCHPOINT",
+                                                0,
+                                                0,
+                                                0,
+                                                false,
+                                                -1,
+                                                null,
+                                                0))
+                    {
+                        Log.Logger.Warning("ERROR: Failed to select datum sketch point in view '" + view.Name + "'.");
+                        return null;
+                    }
+                    if (!отрез.Select4(true, данВыб))
+                    {
+                        Log.Logger.Warning("ERROR: Failed to select datum line in view '" + view.Name + "'.");
+                        return null;
+                    }
+                    // This ties the line to the point, so the line follows it. With no point name
+                    // the line is returned free-standing.
+                    drawModel.SketchAddConstraints("sgCOINCIDENT");
+                }
+                drawModel.ClearSelection2(true);
+                return отрез;
+            }
+            catch (Exception ex)
+            {
+                Log.Logger.Error("Unhandled exception. " + ex.Message);
+                Log.Logger.Debug(ex.Message + " " + ex.StackTrace);
+                return null;
+            }
+            finally
+            {
+                if (ом != null)
+                {
+                    ом.AddToDB = false;
+                }
+            }
+        }
+
+
+        /// <summary>
+        /// The sketch point must already exist in the view. balloonLables must hold at least one
+        /// label, because element 0 is read even in the error messages.
+        /// </summary>
+        private static Note CreateBalloon(ModelDoc2 drawModel,
+                                          View view,
+                                          SketchPoint sketchPoint,
+                                          List<string> balloonLables,
+                                          string sketchPointName)
+        {
+            try
+            {
+                SelectData данВыб = ((SelectionMgr)(drawModel.SelectionManager)).CreateSelectData();
+                данВыб.View = view;
+                BalloonOptions параБаллона = drawModel.Extension.CreateBalloonOptions();
+                //Style: Circular - 1
+                параБаллона.Style = (int)swBalloonStyle_e.swBS_Circular;
+                //Size: "Dynamically determine size" - 0
+                параБаллона.Size = (int)swBalloonFit_e.swBF_Tight;
+                //InnerTextType: Custom - 0
+                параБаллона.UpperTextContent = (int)swBalloonTextContent_e.swBalloonTextCustom;
+                //ShowQuantity - false
+                параБаллона.ShowQuantity = false;
+
+                //*** создание выносок
+                if (!drawModel.Extension.SelectByID2(
+                                            sketchPointName,
+                                            "EXTSKETCHPOINT",
+                                            0,
+                                            0,
+                                            0,
+                                            false,
+                                            -1,
+                                            null,
+                                            0))
+                {
+                    Log.Logger.Warning("ERROR: Failed to select sketch point '" + balloonLables[0] + "' in view '" + view.Name + "' to create balloon.");
+                    return null;
+                }
+                Note выноска = null;
+                // With more than one label a stacked balloon is inserted; with one label a single
+                // BOM balloon is inserted. Either way the new balloon attaches to the point
+                // selected above.
+                if (balloonLables.Count > 1)
+                {
+                    StackedBalloonOptions парСтекБл = drawModel.Extension.CreateStackedBalloonOptions();
+                    парСтекБл.StackDirection = (int)swStackBaloonDirection_e.swBALLOON_DIRECTION_RIGHTDOWN;
+                    парСтекБл.Style = (int)swBalloonStyle_e.swBS_Circular;
+                    //Size: "Dynamically determine size" - 0
+                    парСтекБл.Size = (int)swBalloonFit_e.swBF_Tight;
+                    //InnerTextType: Custom - 0
+                    парСтекБл.UpperTextContent = (int)swBalloonTextContent_e.swBalloonTextCustom;
+                    //ShowQuantity - false
+                    парСтекБл.ShowQuantity = false;
+                    выноска = drawModel.Extension.InsertStackedBalloon2(парСтекБл);
+                }
+                else
+                {
+                    выноска = drawModel.Extension.InsertBOMBalloon2(параБаллона);
+                }
+                if (выноска == null)
+                {
+                    Log.Logger.Warning("ERROR: Failed to create balloon for sketch point '" + balloonLables[0] + "' in view '" + view.Name + "' to create balloon.");
+                    return null;
+                }
+                // The first label goes on the base balloon, and the remaining labels are appended
+                // to the stack in order.
+                if (!выноска.SetText(balloonLables[0]))
+                {
+                    Log.Logger.Warning("ERROR: Failed to set balloon text for sketch point '" + balloonLables[0] + "' in view '" + view.Name + "' to create balloon.");
+                    return null;
+                }
+                if (выноска.IsStackedBalloon())
+                {
+                    // The direction is set again on the stack object returned from the note.
+                    BalloonStack стекВыноска = выноска.GetBalloonStack();
+                    стекВыноска.Direction = (int)swStackBaloonDirection_e.swBALLOON_DIRECTION_RIGHTDOWN;
+                    for (int i = 1; i < balloonLables.Count; i++)
+                    {
+                        стекВыноска.AddTo((int)swBalloonType_e.swBalloonType_Normal, balloonLables[i], (int)swStackedBalloonPosition_e.swTRAILING, string.Empty);
+                    }
+                }
+                drawModel.ClearSelection2(true);
+                return выноска;
+            }
+            catch (Exception ex)
+            {
+                Log.Logger.Error("Unhandled exception. " + ex.Message);
+                Log.Logger.Debug(ex.Message + " " + ex.StackTrace);
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Builds one entry per distinct on-screen location in the view, merging the labels of
+        /// coinciding points. Returns null when nothing was found or on any failure.
+        /// </summary>
+        public static List<ViewPointData> PrepareViewPointData(   SldWorks swApp,
+                                                                  ModelDoc2 drawModel,
+                                                                  View view,
+                                                                  List<SketchData> sketchDatas)
+        {
+            List<double[]> sketchPointsDataWrtView = new List<double[]>();
+            List<ViewPointData> viewPointDatas = new List<ViewPointData>();
+            try
+            {
+                // Every tube sketch is shown before its points are read. If one sketch cannot be
+                // shown, the whole view yields null instead of a partial list.
+                for (int sketchIndex = 0; sketchIndex < sketchDatas.Count; sketchIndex++)
+                {
+                    Feature sketchFeat = sketchDatas[sketchIndex].SketchFeature;
+                    Component2 sketchComp = sketchDatas[sketchIndex].SketchComponent; //null для деталей
+                    if(!UnblankTubePathSketch(
+                                                swApp,
+                                                drawModel,
+                                                view,
+                                                sketchFeat,
+                                                sketchComp,
+                                                sketchIndex + 1))
+                    {
+                        return null;
+                    }
+                    List<SketchPoint> sketchPoints = sketchDatas[sketchIndex].SketchPoints; //по точкам эскиза
+                    //Перебираю точки в эскизах и выбираю для дальнейшей работы только те, которые не имеют
+                    //координат, соответствующих ранее найденным точкам. То есть, создаю список уникальных (для каждого
+                    //вида) точек.
+                    for (int pointIndex = 0; pointIndex < sketchPoints.Count; pointIndex++)
+                    {
+                        // The selection name has the form "PointN@sketch@rootComponent@view", with
+                        // "/component" appended for assemblies. N is the second element of the
+                        // point's ID array.
+                        string sketchPointName = "Point" + ((int[])(sketchPoints[pointIndex].GetID()))[1].ToString() + "@"
+                                                            + sketchFeat.Name + "@"
+                                                            + view.RootDrawingComponent.Name + "@"
+                                                            + view.Name;
+                        if (sketchComp != null)
+                        {
+                            sketchPointName += "/" + sketchComp.GetSelectByIDString();
+                        }
+                        double[] pointData = GetSketchPointDataWithRespectToView(swApp, drawModel, view, sketchPoints[pointIndex]);
+                        // Z is zeroed before comparing so that points that differ only in depth
+                        // along the view direction still merge into one entry.
+                        pointData[2] = 0;
+                        // Points closer than 0.1 in view space are treated as one; the trailing 8
+                        // is passed through to CTMath.CompareArrays as is. Each new point is
+                        // compared only against the unique list, so the first point found at a
+                        // location owns it and the rest only add labels.
+                        int pdwv = sketchPointsDataWrtView.FindIndex(existingPoint => CTMath.CompareArrays(existingPoint, pointData, 0.1, 8));
+                        if (pdwv < 0)
+                        {
+                            sketchPointsDataWrtView.Add(pointData);
+                            List<string> labels = new List<string>();
+                            // BalloonLabels and Datums are indexed by the same pointIndex as
+                            // SketchPoints, so all three lists must have the same length and
+                            // order.
+                            labels.Add(sketchDatas[sketchIndex].BalloonLabels[pointIndex]);
+                            ViewPointData viewPointData = new ViewPointData()
+                            {
+                                SketchPoint = sketchPoints[pointIndex],
+                                BalloonLabels = labels,
+                                SketchPointName = sketchPointName,
+                                IsDatum = sketchDatas[sketchIndex].Datums[pointIndex]
+                            };
+                            viewPointDatas.Add(viewPointData);
+                        }
+                        else
+                        {
+                            // The unique list and viewPointDatas grow together, so an index found
+                            // in one addresses the same point in the other.
+                            ViewPointData viewPointData = viewPointDatas[pdwv];
+                            viewPointData.BalloonLabels.Add(sketchDatas[sketchIndex].BalloonLabels[pointIndex]);
+                            // A merged point becomes a datum once any of its source points is a
+                            // datum; a later false never clears it.
+                            if (!viewPointData.IsDatum)
+                            {
+                                viewPointData.IsDatum = sketchDatas[sketchIndex].Datums[pointIndex];
+                            }
+                        }
+                    }
+                }
+                // An empty sketch list or sketches without points end up here and are reported as
+                // a failure.
+                if(viewPointDatas.Count == 0)
+                {
+                    Log.Logger.Warning("ERROR: Failed to get unique sketch points in view '"
+                                                + view.Name + "' to create balloons and datum lines.");
+                    return null;
+                }
+                return viewPointDatas;
+            }
+            catch (Exception ex)
+            {
+                Log.Logger.Error("Unhandled exception. " + ex.Message);
+                Log.Logger.Debug(ex.Message + " " + ex.StackTrace);
+                return null;
+            }
+        }
+
+        private static bool UnblankTubePathSketch(
+                                                        SldWorks swApp,
+                                                        ModelDoc2 drawModel,
+                                                        View view,
+                                                        Feature sketchFeat,
+                                                        Component2 sketchComp,
+                                                        int tubeNumber)
+        {
+            try
+            {
+                Log.Logger.Information("Showing tube #" + tubeNumber.ToString() + " path in view '"
+                                                        + view.Name + "'...");
+                // The sketch is addressed by a name of the form "sketch@rootComponent@view", with
+                // "/component" appended when the sketch belongs to an assembly component.
+                string sketchFeatName = sketchFeat.Name + "@"
+                                                    + view.RootDrawingComponent.Name + "@"
+                                                    + view.Name;
+                if (sketchComp != null)
+                {
+                    sketchFeatName += "/" + sketchComp.GetSelectByIDString();
+                }
+                if (!drawModel.Extension.SelectByID2(
+                                            sketchFeatName,
+                                            "SKETCH",
+                                            0,
+                                            0,
+                                            0,
+                                            false,
+                                            -1,
+                                            null,
+                                            0))
+                {
+                    Log.Logger.Warning("ERROR: Failed to select tube path sketch in view '"
+                                   + view.Name + "' to create balloons and datum lines.");
+                    return false;
+                }
+                // UnblankSketch acts on the current selection, so it must run while the sketch
+                // selected above is still selected.
+                drawModel.UnblankSketch();
+                drawModel.ClearSelection2(true);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Log.Logger.Error("Unhandled exception. " + ex.Message);
+                Log.Logger.Debug(ex.Message + " " + ex.StackTrace);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Returns the point in view coordinates, or null on error. The caller writes pointData[2]
+        /// right away, so a null result ends up in the caller's catch.
+        /// </summary>
+        private static double[] GetSketchPointDataWithRespectToView(
+                                                        SldWorks swApp,
+                                                        ModelDoc2 drawModel,
+                                                        View view,
+                                                        SketchPoint viewSketchPoint)
+        {
+            double[] pointData = new double[3];
+            try
+            {
+                pointData[0] = viewSketchPoint.X;
+                pointData[1] = viewSketchPoint.Y;
+                pointData[2] = viewSketchPoint.Z;
+                MathUtility assmMathUtility = swApp.GetMathUtility();
+                MathTransform viewTransform = view.ModelToViewTransform;
+                MathTransform sketchTransform = viewSketchPoint.GetSketch().ModelToSketchTransform;
+                MathPoint sketchPoint = assmMathUtility.CreatePoint(pointData);
+                // The stored X, Y, Z are sketch coordinates. The inverse of the model-to-sketch
+                // transform takes them back to model space, and the view transform then maps them
+                // into the view.
+                sketchPoint = sketchPoint.MultiplyTransform(sketchTransform.Inverse());
+                sketchPoint = sketchPoint.MultiplyTransform(viewTransform);
+                pointData = sketchPoint.ArrayData;
+                return pointData;
+            }
+            catch (Exception ex)
+            {
+                Log.Logger.Error("Unhandled exception. " + ex.Message);
+                Log.Logger.Debug(ex.Message + " " + ex.StackTrace);
+                return null;
+            }
+        }
+    }
+}
