@@ -7,7 +7,7 @@ using SolidWorks.Interop.swconst;
 
 namespace DalleTra {
 
-	class CreateDrawing {
+	partial class CreateDrawing {
 		/// <summary>
 		/// Returns one SketchData per tube in tubeData.Tubes order, or null as a whole if any
 		/// tube's path sketch or data is missing, if none were gathered, or on any exception.

@@ -20,6 +20,7 @@ namespace DalleTra
         public bool ExportPoints { get; set; }
         public bool FixPoints { get; set; }
         public bool FixGeometry { get; set; }
+        public bool CreateDrawing { get; set; }
 
         public BlockupLabels BlockupLabels { get; set; }
 

@@ -93,9 +93,9 @@ namespace DalleTra
         /// <returns></returns>
         public Task<SldWorks> GetSOLIDWORKSAsync()
         {
-            // CreateInstance by ProgID returns a COM SOLIDWORKS application object. It runs on the
-            // thread pool because startup can take a while.
-            return Task.Run(() => { return Activator.CreateInstance(Type.GetTypeFromProgID("SldWorks.Application")) as SldWorks; });
+            // The interop's SldWorks coclass starts the SOLIDWORKS application object. It runs on
+            // the thread pool because startup can take a while.
+            return Task.Run(() => { return new SldWorks(); });
         }
 
         /// <summary>
