@@ -124,10 +124,10 @@ namespace SolidWorks.Interop.sldworks
             try
             {
                 var full = Path.GetFullPath(fileName);
+                File.WriteAllLines(full, Log.Concat(new[] { "saved as " + full }));
                 path = full;
                 title = Path.GetFileName(full);
                 Record("saved as " + full);
-                File.WriteAllLines(full, Log);
                 App.Saved[full] = this;
                 return true;
             }

@@ -36,6 +36,7 @@ namespace DalleTra.Tests
             };
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
             info.EnvironmentVariables["XDG_DATA_HOME"] = Path.Combine(folder, "data");
+            info.EnvironmentVariables["TMPDIR"] = Directory.CreateDirectory(Path.Combine(folder, "temp")).FullName;
             using (var process = Process.Start(info))
             {
                 process.StandardInput.Close();
