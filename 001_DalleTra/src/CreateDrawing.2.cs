@@ -59,9 +59,13 @@ namespace DalleTra
                 }
 
                 //Label the views in the drawing
-                BusinessLogic.BlockupLabelling blockupLabelling = new BusinessLogic.BlockupLabelling(swApp, drawModel, activeModel, tubeData);
-                // Views are labelled before any balloons or datum lines are added to them.
-                blockupLabelling.LabelViews();
+                // Blockup labels measure the bodies of a part model, so an assembly's views get none.
+                if (!outputAssembly)
+                {
+                    BusinessLogic.BlockupLabelling blockupLabelling = new BusinessLogic.BlockupLabelling(swApp, drawModel, activeModel, tubeData);
+                    // Views are labelled before any balloons or datum lines are added to them.
+                    blockupLabelling.LabelViews();
+                }
                 
                 //Create balloons and datum lines
                 if (!CreateBalloonsAndDatumLines(swApp, activeModel, drawModel, (List<SketchData>)sketchDatas))
@@ -292,10 +296,11 @@ namespace DalleTra
             finally
             {
                 //Clean memory
-                if (balloonStack != null)
+                if (balloonStack != null && System.Runtime.InteropServices.Marshal.IsComObject(balloonStack))
                 {
                     // Releases the COM reference and forces collection so the runtime wrapper does
-                    // not keep the SolidWorks object alive between balloons.
+                    // not keep the SolidWorks object alive between balloons. Without COM (as under
+                    // Mono) there is no reference to release.
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(balloonStack);
                     GC.Collect();
                 }

@@ -417,7 +417,8 @@ namespace SolidWorks.Interop.sldworks
             var note = new Note(this, "Balloon", new[] { at[0] + 0.01, at[1] + 0.01, 0 }, sel.Item, sel.View ?? (sel.Item as SketchSegment)?.Sketch.View);
             if (stacked != null)
                 note.Stack = new List<Note> { note };
-            Record(note.Name + (stacked != null ? " stacked balloon" : " balloon") + " on " + sel.Item + (note.InView != null ? " in view " + note.InView.Name : "") + ", attached at " + View.Pos(at));
+            var owner = sel.Item is SketchPoint sp && sp.Sketch.View == null ? " of " + sp.Sketch.Doc.GetTitle() : "";
+            Record(note.Name + (stacked != null ? " stacked balloon" : " balloon") + " on " + sel.Item + owner + (note.InView != null ? " in view " + note.InView.Name : "") + ", attached at " + View.Pos(at));
             return note;
         }
 

@@ -120,7 +120,17 @@ namespace SolidWorks.Interop.sldworks
         internal double Width, Height;  // rectangle only
         internal Body2(ModelDoc2 doc, string name, List<Piece> pieces) { Doc = doc; Name = name; Pieces = pieces; }
 
-        public string Name { get; set; }
+        private string name;
+        public string Name
+        {
+            get => name;
+            set
+            {
+                if (name != null)
+                    Doc.Record("body " + name + " renamed " + value);
+                name = value;
+            }
+        }
 
         internal double Area => Width > 0
             ? Width * Height - (Inner > 0 ? (Width - 2 * (Outer - Inner)) * (Height - 2 * (Outer - Inner)) : 0)

@@ -289,6 +289,8 @@ namespace DalleTra.BusinessLogic
         {
             foreach (ViewLabellingData view in viewsLabellingData)
             {
+                // Only this tube's segments are labelled, not those of the tubes before it.
+                view.MidPoints.Clear();
                 // The tube path sketch is looked up once per view for the same tube, so every view
                 // receives its own BlockupLabellingData for each straight line segment. A null
                 // feature here ends in an exception that ApplyBlockupLabelsToDrawing never sees,
