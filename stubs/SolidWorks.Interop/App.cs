@@ -12,15 +12,12 @@ namespace SolidWorks.Interop.sldworks
 {
     public class SldWorks
     {
-        internal static readonly List<SldWorks> Instances = new List<SldWorks>();
         private readonly List<ModelDoc2> open = new List<ModelDoc2>();
         private readonly HashSet<string> addins = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         /// <summary>Documents saved in this run, by full path.</summary>
         internal readonly Dictionary<string, ModelDoc2> Saved = new Dictionary<string, ModelDoc2>(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<string, int> counters = new Dictionary<string, int>();
         internal static readonly string[] KnownAddins = { "ScanTo3D" };
-
-        public SldWorks() { Instances.Add(this); }
 
         public bool Visible { get; set; }
 
@@ -146,7 +143,6 @@ namespace SolidWorks.Interop.sldworks
             if (points.Count == 0)
                 return null;
             var doc = new PartDoc(this, Path.GetFileNameWithoutExtension(fileName));
-            doc.PointCloud = points;
             doc.Record("ScanTo3D point cloud from " + Path.GetFileName(fileName) + ": " + points.Count + " points");
             Activate(doc);
             errors = 0;

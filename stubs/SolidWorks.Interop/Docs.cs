@@ -28,7 +28,6 @@ namespace SolidWorks.Interop.sldworks
         internal readonly List<Selected> Selection = new List<Selected>();
         internal readonly List<string> Log = new List<string>();
         internal readonly Dictionary<string, int> Counters = new Dictionary<string, int>();
-        internal List<double[]> PointCloud;
         private string title;
         private string path = "";
 
@@ -259,6 +258,9 @@ namespace SolidWorks.Interop.sldworks
 
         public bool SetUserPreferenceInteger(int preference, int option, int value)
         {
+            // 263 is the document's unit system, which takes only the unit systems there are.
+            if (preference == 263 && !Enum.IsDefined(typeof(swUnitSystem_e), value))
+                return false;
             doc.Record("user preference " + preference + " = " + value + (preference == 263 ? " (" + (swUnitSystem_e)value + ")" : ""));
             return true;
         }

@@ -75,7 +75,6 @@ namespace SolidWorks.Interop.sldworks
             this.drawing = drawing;
             Name = name;
             ReferencedDocument = model;
-            Orientation = orientation;
             this.position = position;
             this.scale = scale;
             switch (orientation)
@@ -88,7 +87,6 @@ namespace SolidWorks.Interop.sldworks
             RootDrawingComponent = new DrawingComponent(model == null ? name : System.IO.Path.GetFileNameWithoutExtension(model.GetTitle()));
         }
 
-        internal readonly string Orientation;
         public string Name { get; private set; }
         public DrawingComponent RootDrawingComponent { get; }
         public ModelDoc2 ReferencedDocument { get; }

@@ -63,7 +63,7 @@ namespace DalleTra.Tests
         {
             var run = Run.Tubes("this is not xml");
             Assert.Equal(0, run.ExitCode);
-            Assert.Contains("Unhandled exception", run.Output);
+            Assert.Contains("ERR] Unhandled exception. Data at the root level is invalid", run.Output);
             Assert.Equal("", run.Record);
         }
 
