@@ -144,10 +144,7 @@ namespace SolidWorks.Interop.sldworks
         public object InsertNote(string text)
         {
             var at = Selected<SketchPoint>().FirstOrDefault();
-            if (at == null)
-                return null;
-            var note = ((DrawingDoc)this).AddNote(text, at.SheetPoint(), at);
-            return note;
+            return at == null ? null : (this as DrawingDoc)?.AddNote(text, at.SheetPoint(), at);
         }
 
         public void UnblankSketch()
