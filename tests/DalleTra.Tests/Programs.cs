@@ -35,6 +35,7 @@ namespace DalleTra.Tests
                 WorkingDirectory = folder,
             };
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            info.EnvironmentVariables["LC_ALL"] = "C";   // numbers in the tables as the tests spell them
             info.EnvironmentVariables["XDG_DATA_HOME"] = Path.Combine(folder, "data");
             info.EnvironmentVariables["TMPDIR"] = Directory.CreateDirectory(Path.Combine(folder, "temp")).FullName;
             using (var process = Process.Start(info))
