@@ -16,7 +16,7 @@ namespace SolidWorks.Interop.sldworks
         private readonly HashSet<string> addins = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         /// <summary>Documents saved in this run, by full path.</summary>
         internal readonly Dictionary<string, ModelDoc2> Saved = new Dictionary<string, ModelDoc2>(StringComparer.OrdinalIgnoreCase);
-        private readonly Dictionary<string, int> counters = new Dictionary<string, int>();
+        private readonly Numbering titles = new Numbering();
         internal static readonly string[] KnownAddins = { "ScanTo3D" };
 
         public bool Visible { get; set; }
@@ -48,21 +48,14 @@ namespace SolidWorks.Interop.sldworks
             ModelDoc2 doc;
             switch (Path.GetExtension(templateName).ToLowerInvariant())
             {
-                case ".prtdot": doc = new PartDoc(this, NextTitle("Part")); break;
-                case ".asmdot": doc = new AssemblyDoc(this, NextTitle("Assem")); break;
-                case ".drwdot": doc = new DrawingDoc(this, NextTitle("Draw")); break;
+                case ".prtdot": doc = new PartDoc(this, titles.Next("Part")); break;
+                case ".asmdot": doc = new AssemblyDoc(this, titles.Next("Assem")); break;
+                case ".drwdot": doc = new DrawingDoc(this, titles.Next("Draw")); break;
                 default: return null;
             }
             doc.Record("new document from " + Path.GetFileName(templateName));
             Activate(doc);
             return doc;
-        }
-
-        internal string NextTitle(string prefix)
-        {
-            counters.TryGetValue(prefix, out int n);
-            counters[prefix] = ++n;
-            return prefix + n;
         }
 
         internal void Activate(ModelDoc2 doc)

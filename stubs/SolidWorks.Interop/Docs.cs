@@ -9,6 +9,19 @@ using SolidWorks.Interop.swconst;
 
 namespace SolidWorks.Interop.sldworks
 {
+    /// <summary>Names numbered from 1 for each prefix: Part1, Part2, Sketch1 ...</summary>
+    internal class Numbering
+    {
+        private readonly Dictionary<string, int> counters = new Dictionary<string, int>();
+
+        internal string Next(string prefix)
+        {
+            counters.TryGetValue(prefix, out int n);
+            counters[prefix] = ++n;
+            return prefix + n;
+        }
+    }
+
     internal class Selected
     {
         internal object Item;
@@ -27,7 +40,7 @@ namespace SolidWorks.Interop.sldworks
         internal readonly List<Feature> Features = new List<Feature>();
         internal readonly List<Selected> Selection = new List<Selected>();
         internal readonly List<string> Log = new List<string>();
-        internal readonly Dictionary<string, int> Counters = new Dictionary<string, int>();
+        private readonly Numbering names = new Numbering();
         private string title;
         private string path = "";
 
@@ -62,12 +75,7 @@ namespace SolidWorks.Interop.sldworks
 
         internal static string F(double value) => value.ToString("0.######", CultureInfo.InvariantCulture);
 
-        internal string NextName(string prefix)
-        {
-            Counters.TryGetValue(prefix, out int n);
-            Counters[prefix] = ++n;
-            return prefix + n;
-        }
+        internal string NextName(string prefix) => names.Next(prefix);
 
         internal T AddFeature<T>(T feature) where T : Feature
         {

@@ -119,8 +119,8 @@ namespace SolidWorks.Interop.sldworks
         public MathTransform ModelToSketchTransform => View != null ? View.SheetToSketch() : ToSketch;
         public void SetSketchEditable(bool editable) => Doc.Record((editable ? "editing " : "closed ") + Name);
 
-        internal SketchPoint PointAt(double[] at, bool endPointsOnly)
-            => Points.FirstOrDefault(p => (!endPointsOnly || p.Type == 0) && V.Len(V.Sub(p.At, at)) < 1e-10);
+        internal SketchPoint EndPointAt(double[] at)
+            => Points.FirstOrDefault(p => p.Type == 0 && V.Len(V.Sub(p.At, at)) < 1e-10);
 
         internal IEnumerable<SketchLine> LinesAt(double[] at)
             => Segments.OfType<SketchLine>().Where(l => V.Len(V.Sub(l.Start.At, at)) < 1e-10 || V.Len(V.Sub(l.End.At, at)) < 1e-10);
@@ -171,7 +171,7 @@ namespace SolidWorks.Interop.sldworks
             ActiveSketch = null;
         }
 
-        private SketchPoint EndPoint(Sketch sketch, double[] at) => sketch.PointAt(at, true) ?? new SketchPoint(sketch, at, 0);
+        private SketchPoint EndPoint(Sketch sketch, double[] at) => sketch.EndPointAt(at) ?? new SketchPoint(sketch, at, 0);
 
         public SketchSegment CreateLine(double x1, double y1, double z1, double x2, double y2, double z2)
         {
