@@ -71,7 +71,7 @@ namespace DalleTra.Tests
                 Thread.Sleep(500);
                 window = Shell("xdotool", "search --name " + windowTitle).Split('\n')[0].Trim();
             }
-            Assert.NotEqual("", window);
+            Assert.True(window != "", "no window \"" + windowTitle + "\" appeared; the program printed:\n" + run?.Output);
             Thread.Sleep(500);
             Shell("xdotool", "key --window " + window + " Escape");
             Assert.True(program.Join(60000), "the program did not end");
