@@ -69,7 +69,7 @@ namespace SolidWorks.Interop.sldworks
         public void CloseDoc(string name)
         {
             var doc = open.FirstOrDefault(d => string.Equals(d.GetTitle(), name, StringComparison.OrdinalIgnoreCase)
-                                            || (d.GetPathName() != "" && string.Equals(Path.GetFullPath(d.GetPathName()), SafeFullPath(name), StringComparison.OrdinalIgnoreCase)));
+                                            || (d.GetPathName() != "" && string.Equals(d.GetPathName(), SafeFullPath(name), StringComparison.OrdinalIgnoreCase)));
             if (doc == null)
                 return;
             open.Remove(doc);

@@ -16,7 +16,7 @@ namespace SolidWorks.Interop.sldworks
         internal static double[] Of(double[] a) => new[] { a[0], a[1], a.Length > 2 ? a[2] : 0 };
         /// <summary>Any unit vector perpendicular to n.</summary>
         internal static double[] Perp(double[] n) => Unit(Math.Abs(n[0]) < 0.9 ? Cross(n, new double[] { 1, 0, 0 }) : Cross(n, new double[] { 0, 1, 0 }));
-        internal static string S(double[] a) => string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:0.######}, {1:0.######}, {2:0.######})", a[0], a[1], a[2]);
+        internal static string S(double[] a) => "(" + ModelDoc2.F(a[0]) + ", " + ModelDoc2.F(a[1]) + ", " + ModelDoc2.F(a[2]) + ")";
     }
 
     public interface IMathPoint
