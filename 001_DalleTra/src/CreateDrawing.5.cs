@@ -331,8 +331,8 @@ namespace DalleTra
                 // the front view's left edge 0.09 from the sheet origin.
                 viewPosition[0] = outlineLength / 2 + 0.09;
                 // When a top view exists, the front view's bottom margin is fixed at 0.09 and does
-                // not use the vertical gap. That same 0.09 is added in the top view's position
-                // below, so the two formulas must change together.
+                // not use the vertical gap. That same 0.09 is added in the top and right views'
+                // positions below, so the formulas must change together.
                 if (vertViews.Count > 1)
                 {
                     viewPosition[1] = outlineHeight / 2 + 0.09;
@@ -348,11 +348,12 @@ namespace DalleTra
                     outline = (double[])horiViews[1].GetOutline();
                     double curoutlineLength = outline[2] - outline[0];
                     double curoutlineHeight = outline[3] - outline[1];
-                    // The right view is centred one front-view length plus half its own length
-                    // plus two gaps from the left edge. E.g. with a front view 0.3 long, a right
-                    // view 0.1 long and a gap of 0.02, x = 0.3 + 0.05 + 0.04 = 0.39.
-                    viewPosition[0] = outlineLength + (curoutlineLength / 2) + (2 * horiViewGap);
-                    viewPosition[1] = (outlineHeight / 2) + vertViewGap;
+                    // The right view's left edge sits one gap right of the front view, whose left
+                    // edge is at 0.09. E.g. with a front view 0.3 long, a right view 0.1 long and
+                    // a gap of 0.02, x = 0.09 + 0.3 + 0.02 + 0.05 = 0.46. Its centre is level with
+                    // the front view's.
+                    viewPosition[0] = 0.09 + outlineLength + (curoutlineLength / 2) + horiViewGap;
+                    viewPosition[1] = (outlineHeight / 2) + (vertViews.Count > 1 ? 0.09 : vertViewGap);
                     horiViews[1].Position = viewPosition;
                 }
 
@@ -361,7 +362,8 @@ namespace DalleTra
                     outline = (double[])vertViews[1].GetOutline();
                     double curoutlineLength = outline[2] - outline[0];
                     double curoutlineHeight = outline[3] - outline[1];
-                    viewPosition[0] = outlineLength / 2 + horiViewGap;
+                    // The top view is centred above the front view.
+                    viewPosition[0] = outlineLength / 2 + 0.09;
                     // The top view's vertical position stacks above the front view: 0.09 offset,
                     // plus the full front view height, plus half the top view height, plus the
                     // gap. E.g. with a front view 0.2 high, a top view 0.1 high and a gap of 0.03,

@@ -47,7 +47,7 @@ namespace DalleTra
                 }
 
                 List<string> tableParameterNamesCoordinates =
-                        sCoordinateTableContent.Split(';').ToList();
+                        sCoordinateTableContent?.Split(';').ToList();
 
                 // Get the options for the LRA table
                 if (tubeData.Tables.IndexOf(
@@ -67,7 +67,7 @@ namespace DalleTra
                 }
 
                 List<string> tableParameterNamesLra =
-                        sLraTableContent.Split(';').ToList();
+                        sLraTableContent?.Split(';').ToList();
 
                 // Get the decimal places for the tables
                 if (!int.TryParse(tubeData.TableDecimalPlacesLinear,

@@ -69,16 +69,15 @@ namespace DalleTra
                 // LoadData's result is dynamic because it can be either a TubeData or a
                 // TubeAssembly, and the branches below test which one came back.
                 dynamic tubeData = Utils.LoadData(filePath);
+                // A file that could not be read is reported before either branch below.
+                if (tubeData == null)
+                {
+                    MessageBox.Show("My.Resources.IDS_ERR_LOAD_FILE", "My.Resources.IDS_PROJECT_TITLE", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    return;
+                }
                 if (tubeData is TubeData)
                 {
                     Log.Logger.Information("XML is a single tube...");
-                    // Inside this branch the value already passed an "is" test, so it is not null
-                    // here.
-                    if (tubeData == null)
-                    {
-                        MessageBox.Show("My.Resources.IDS_ERR_LOAD_FILE", "My.Resources.IDS_PROJECT_TITLE", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                        return;
-                    }
                     if (!tubeModeler.Init().Result)
                     {
                         MessageBox.Show("My.Resources.IDS_ERR_CONNECT_TO_SW", "My.Resources.IDS_PROJECT_TITLE", MessageBoxButtons.OK, MessageBoxIcon.Error);

@@ -195,6 +195,8 @@ namespace DalleTra
             IFeature swFeat = null;
             try
             {
+                // The helpers below build on SwModel, so it is set to the given document.
+                SwModel = swModel;
                 // Redraw is suspended while the features are built. The finally block restores it
                 // on every exit path, including the early returns.
                 swModel.IActiveView.EnableGraphicsUpdate = false;
@@ -480,7 +482,7 @@ namespace DalleTra
                     {
                         relManager.AddRelation(new SketchPoint[] { skLine.GetStartPoint2() }, (int)swConstraintType_e.swConstraintType_FIXED);
                     }
-                    else if(i == entities.Length - 1)
+                    if (i == entities.Length - 1)
                     {
                         relManager.AddRelation(new SketchPoint[] { skLine.GetEndPoint2() }, (int)swConstraintType_e.swConstraintType_FIXED);
                     }

@@ -163,9 +163,9 @@ namespace DalleTra
                 doc.Load(filePath);
                 XmlSerializer deserializer;
 
-                // The root element is expected to be the node after the XML declaration. An
-                // "Assembly" root is read as TubeAssembly, and any other name is read as TubeData.
-                if (doc.FirstChild.NextSibling.Name != "Assembly")
+                // An "Assembly" root element is read as TubeAssembly, and any other name is read
+                // as TubeData.
+                if (doc.DocumentElement.Name != "Assembly")
                 {
                     deserializer = new XmlSerializer(typeof(TubeData));
                     // The file is read a second time with a fresh reader because XmlSerializer

@@ -389,10 +389,12 @@ namespace SolidWorks.Interop.sldworks
             return view;
         }
 
+        /// <summary>A note at (x, y) on the sheet, tied to the view selected before, if one is.</summary>
         public Note CreateText2(string text, double x, double y, double z, double height, double angle)
         {
-            var note = new Note(this, "Note", new[] { x, y, z }, null, active) { Text = text, TextHeight = height };
-            Record(note.Name + " '" + text + "' at " + View.Pos(note.At) + ", height " + F(height));
+            var view = Selected<View>().FirstOrDefault();
+            var note = new Note(this, "Note", new[] { x, y, z }, null, view) { Text = text, TextHeight = height };
+            Record(note.Name + " '" + text + "' at " + View.Pos(note.At) + (view != null ? " in view " + view.Name : "") + ", height " + F(height));
             return note;
         }
 
@@ -439,10 +441,18 @@ namespace SolidWorks.Interop.sldworks
 
         /// <summary>
         /// Selects by the names the drawing code builds: "PointN@sketch@root@view[/component]" for
-        /// EXTSKETCHPOINT and "sketch@root@view[/component]" for SKETCH.
+        /// EXTSKETCHPOINT, "sketch@root@view[/component]" for SKETCH and the view's name for
+        /// DRAWINGVIEW.
         /// </summary>
         internal bool SelectByName(string name, string type, bool append, int mark)
         {
+            if (type == "DRAWINGVIEW")
+            {
+                var named = Views.FirstOrDefault(v => v.Name == name && !v.IsSheet);
+                if (named != null)
+                    Select(named, append, mark, named);
+                return named != null;
+            }
             var parts = (name ?? "").Split('@');
             int skip = type == "EXTSKETCHPOINT" ? 1 : type == "SKETCH" ? 0 : -1;
             if (skip < 0 || parts.Length < 3 + skip)

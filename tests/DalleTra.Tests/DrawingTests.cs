@@ -9,11 +9,11 @@ namespace DalleTra.Tests
     /// <summary>Three tubes with a drawing: T1 and T2 share a point, T1 has a true view.</summary>
     public static class ThreeTubes
     {
-        const string Round = "<ProfileType>Circular</ProfileType><TubeDiameter>40</TubeDiameter>";
+        public const string Round = "<ProfileType>Circular</ProfileType><TubeDiameter>40</TubeDiameter>";
         const string Rectangle = "<ProfileType>Rectangular</ProfileType><TubeWidth>60</TubeWidth><TubeHeight>40</TubeHeight>";
         const string Blockup = "<BlockupLabels><Views>Front;Top</Views><DepthOffsets><Front>0.01</Front><Top>0.02</Top><Side>0</Side></DepthOffsets><ExtensionLineLength>10</ExtensionLineLength></BlockupLabels>";
         const string Bender = "<BenderData><LRARad><L>550</L><R>0</R><A>90</A><BendRadius>50</BendRadius></LRARad><LRARad><L>350</L><R>90</R><A>90</A><BendRadius>50</BendRadius></LRARad><LL>400</LL></BenderData>";
-        static readonly string TrueView = "<TrueViews><MaximumColumnHeight>400</MaximumColumnHeight><TrueView><WallThickness>3</WallThickness>"
+        public static readonly string TrueView = "<TrueViews><MaximumColumnHeight>400</MaximumColumnHeight><TrueView><WallThickness>3</WallThickness>"
             + Entities(Round, "0,0,0,0,A,datum", "600,0,0,0,B")
             + "<ReferencePointEntities><ReferencePointEntity><Position><X>300</X><Y>0</Y><Z>0</Z></Position><ExtensionLineLength>20</ExtensionLineLength>"
             + "<ExtensionLineAngle>90</ExtensionLineAngle><BalloonLabel>R1</BalloonLabel></ReferencePointEntity></ReferencePointEntities>"
@@ -65,14 +65,14 @@ namespace DalleTra.Tests
                 "Note2 angle 90 deg",
                 // The true view, right of the sheet, with its centreline, reference point, balloons, datum and labels.
                 "view Drawing View4 of TrueView_1-1.sldprt *Front",
-                "view Drawing View4 at (1.434142, 0.01), scale 0.5",
+                "view Drawing View4 at (1.474142, 0.01), scale 0.5",
                 "shown sketch 3DSketch1 in view Drawing View4",
                 "Line1@Drawing View4: line from (0.3, 0.02, 0) to (0.3, -0.02, 0)",
                 "Balloon22 balloon on Line1@Drawing View4 in view Drawing View4",
                 "Balloon22 text 'R1'",
                 "Balloon24 text 'B'",
                 "Line2@Drawing View4: line from (0, 0, 0) to (0.6, 0, 0)",
-                "Note8 'Cut here' at (1.284142, 0.0305), height 0.005",
+                "Note8 'Cut here' at (1.324142, 0.0305) in view Drawing View4, height 0.005",
             })
                 Assert.Contains("Draw1: " + line, run.Record);
             Assert.DoesNotContain("'Dis:", Lines(run, "in view RightView"));
@@ -135,11 +135,27 @@ namespace DalleTra.Tests
         public void ViewsArePlacedByTheirOutlinesAndPaddings()
         {
             var record = Part.Record;
-            // Front: half its size plus 0.09; right: front length + half its own + two gaps (0.05);
-            // top: 0.09 + front height + half its own + one gap.
+            // Front: half its size plus 0.09; right: level with it, 0.09 + front length + one gap (0.05)
+            // + half its own; top: above it, 0.09 + front height + one gap + half its own.
             Assert.Contains("view FrontView at (0.448536, 0.2), scale 0.5", record);
-            Assert.Contains("view RightView at (1.025607, 0.16), scale 0.5", record);
-            Assert.Contains("view TopView at (0.408536, 0.568536), scale 0.5", record);
+            Assert.Contains("view RightView at (1.065607, 0.2), scale 0.5", record);
+            Assert.Contains("view TopView at (0.448536, 0.568536), scale 0.5", record);
+        }
+
+        [Fact]
+        public void EachTubesTrueViewsStartRightOfEveryViewBefore()
+        {
+            // T1's first true view has one point and is never built, so its second is placed first;
+            // T3's true view starts one padding (0.05) right of T1's.
+            var unbuilt = "<TrueView><WallThickness>3</WallThickness>" + Entities(ThreeTubes.Round, "0,0,0") + "</TrueView>";
+            var run = Run.Tubes(ThreeTubes.Drawing()
+                .Replace("<MaximumColumnHeight>400</MaximumColumnHeight>", "<MaximumColumnHeight>400</MaximumColumnHeight>" + unbuilt)
+                .Replace("<TubeName>T3</TubeName>", "<TubeName>T3</TubeName>" + ThreeTubes.TrueView));
+            run.Succeeded();
+            Assert.Contains("Draw1: view Drawing View4 of TrueView_1-2.sldprt *Front", run.Record);
+            Assert.Contains("Draw1: view Drawing View4 at (1.474142, 0.01), scale 0.5", run.Record);
+            Assert.Contains("Draw1: view Drawing View5 of TrueView_2-1.sldprt *Front", run.Record);
+            Assert.Contains("Draw1: view Drawing View5 at (1.824142, 0.01), scale 0.5", run.Record);
         }
 
         [Fact]
@@ -150,7 +166,7 @@ namespace DalleTra.Tests
             // -Y top): T1's first segment lies on it, 0 mm + the 10 mm front offset.
             Assert.Contains("Note1 'Dis: 10' at (0.634571, 0.1) in view FrontView", record);
             // T1's last segment, 400 mm up, measured from its near side (20 mm radius) + 20 mm top offset.
-            Assert.Contains("Note4 'Dis: 420' at (0.757071, 0.467071) in view TopView", record);
+            Assert.Contains("Note4 'Dis: 420' at (0.797071, 0.467071) in view TopView", record);
             Assert.Contains("Note4 angle -90 deg", record);
             // T2 (no diameter) 380 mm behind the floor + 10 mm; segments along the floor direction get none,
             // and each tube labels only its own segments.

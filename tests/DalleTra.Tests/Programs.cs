@@ -42,9 +42,12 @@ namespace DalleTra.Tests
             {
                 process.StandardInput.Close();
                 var error = process.StandardError.ReadToEndAsync();
-                var run = new Run { Folder = folder, Output = process.StandardOutput.ReadToEnd() };
-                Assert.True(process.WaitForExit(120000), "the program did not end");
-                run.Record = error.Result;
+                var output = process.StandardOutput.ReadToEndAsync();
+                bool ended = process.WaitForExit(120000);
+                if (!ended)
+                    process.Kill();
+                Assert.True(ended, "the program did not end; it printed:\n" + output.Result);
+                var run = new Run { Folder = folder, Output = output.Result, Record = error.Result };
                 run.ExitCode = process.ExitCode;
                 return run;
             }

@@ -59,12 +59,24 @@ namespace DalleTra.Tests
         }
 
         [Fact]
-        public void AFileThatIsNotXmlIsLoggedWithoutACrash()
+        public void AFileThatIsNotXmlShowsTheLoadError()
         {
-            var run = Run.Tubes("this is not xml");
+            var run = Run.Answering("IDS_PROJECT_TITLE", () => Run.Tubes("this is not xml"));
             Assert.Equal(0, run.ExitCode);
             Assert.Contains("ERR] Unhandled exception. Data at the root level is invalid", run.Output);
-            Assert.Equal("", run.Record);
+            Assert.DoesNotContain("Cannot perform runtime binding", run.Output);
+            Assert.DoesNotContain("Part1", run.Record);
+        }
+
+        [Fact]
+        public void TheRootElementDecidesWithoutADeclarationOrAfterAComment()
+        {
+            var bare = Run.Tubes(Tube("TubeData", "Millimeters", Entities(Round20, "0,0,0", "100,0,0")));
+            bare.Succeeded();
+            Assert.Contains("Part1: Sweep1: circle radius 0.01", bare.Record);
+            var commented = Run.Tubes(File("<!-- three tubes -->" + Tube("Assembly", "Millimeters", "<Tubes>" + Tube("Tube", "Millimeters", Entities(Round20, "0,0,0", "100,0,0")) + "</Tubes>")));
+            commented.Succeeded();
+            Assert.Contains("XML is of type assembly...", commented.Output);
         }
 
         [Fact]

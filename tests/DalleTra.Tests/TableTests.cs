@@ -40,13 +40,17 @@ namespace DalleTra.Tests
         public void EveryTubeGetsItsTablesInTheAssemblyDrawing() => HasBothTablesForEveryTube(ThreeTubes.Assembly.Value);
 
         [Fact]
-        public void LraAloneGivesOnlyLraTables()
+        public void EachTableAloneNeedsOnlyItsOwnContent()
         {
-            var run = Run.Tubes(ThreeTubes.Drawing(Named + ThreeTubes.Tables.Replace("BOTH;LRA", "LRA") + ThreeTubes.Decimals));
+            var run = Run.Tubes(ThreeTubes.Drawing(Named + "<Tables>LRA</Tables><LRATableContent>L;R;A;BendRadius</LRATableContent>" + ThreeTubes.Decimals));
             run.Succeeded();
             Assert.Contains("Draw1: Table1: 4 x 4 at (-0.01, 0)", run.Record);
             Assert.Contains("Draw1: Table1 title 'LRA Table- T1'", run.Record);
             Assert.DoesNotContain("Coordinate Table-", run.Record);
+            var coordinates = Run.Tubes(ThreeTubes.Drawing(Named + "<Tables>BOTH</Tables><CoordinateTableContent>BalloonLabel;X;Y;Z</CoordinateTableContent>" + ThreeTubes.Decimals));
+            coordinates.Succeeded();
+            Assert.Contains("Draw1: Table1 title 'Coordinate Table- T1'", coordinates.Record);
+            Assert.DoesNotContain("LRA Table-", coordinates.Record);
         }
 
         [Fact]

@@ -333,7 +333,7 @@ namespace DalleTra.BusinessLogic
                 }
                 drawModel.ClearSelection2(true);
                 // The view is selected before CreateText2, so the note is tied to that view.
-                drawModel.Extension.SelectByID2(swView.Name, swSelectType_e.swSelDRAWINGVIEWS.ToString(), 0, 0, 0, false, -1, null, 0);
+                drawModel.Extension.SelectByID2(swView.Name, "DRAWINGVIEW", 0, 0, 0, false, -1, null, 0);
                 Note txt = drawDoc.CreateText2(label, xLabelPosition, yLabelPosition, 0, 5 * 0.001, 0);
                 // Blank labels are skipped without moving the position, so they leave no empty
                 // line.

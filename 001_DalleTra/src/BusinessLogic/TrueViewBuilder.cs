@@ -73,6 +73,7 @@ namespace DalleTra.BusinessLogic
                     double maxColumnHeight = Utils.ConvertToMeters(tube.TrueViewsData.MaximumColumnHeight, tube.UnitSystem);
                     
                     int trueViewIndex = 0;
+                    bool firstViewPlaced = false;
                     double[] groupOutline = new double[2];
 
                     foreach (TrueView tv in tube.TrueViewsData.TrueViews)
@@ -117,8 +118,9 @@ namespace DalleTra.BusinessLogic
                         double viewHeight = groupOutline[3] - groupOutline[1];
 
                         // Place the first true view of each tube to the right of the rightmost view
-                        if (trueViewIndex == 1)
+                        if (!firstViewPlaced)
                         {
+                            firstViewPlaced = true;
                             // The nullable comparison is false when the value is null, and then
                             // the cast below throws and the run returns false. Otherwise the
                             // columns always start at least at the sheet's right edge, so true
@@ -187,10 +189,8 @@ namespace DalleTra.BusinessLogic
                         }
                     }
 
-                    // The next tube's first view starts right of this one. x is the last placement
-                    // centre, or the centre of the next column if the last view wrapped, so x -
-                    // horizontalPadding is only an estimate of the right edge.
-                    maxColumnRightmostViewPoint = x - horizontalPadding;
+                    // The next tube's first view starts right of every view placed so far.
+                    maxColumnRightmostViewPoint = GetRightmostMainViewsPoint();
                     tubeIndex++;
                 }
 

@@ -87,10 +87,10 @@ namespace DalleTra.Models
             Vector3 vectorZ = Vector3.Normalize(Vector3.Cross(segmentvector, floorBoundVector));
 
             // Crossing vectorZ with the segment gives a direction perpendicular to the tube but in
-            // the plane of the floor vector. Moving tubeRadius along it reaches the tube surface
-            // beside the midpoint.
+            // the plane of the floor vector. Moving tubeRadius along it, one way or the other,
+            // reaches the tube surface on either side of the midpoint.
             Vector3 newPoint1 = (Vector3.Cross(vectorZ, segmentvector) * tubeRadius) + MidPoint ;
-            Vector3 newPoint2 = (Vector3.Cross(vectorZ, segmentvector) * tubeRadius) + MidPoint;
+            Vector3 newPoint2 = MidPoint - (Vector3.Cross(vectorZ, segmentvector) * tubeRadius);
 
             Vector3 newVec1 = Vector3.Subtract(newPoint1, floorPoint);
             Vector3 newVec2 = Vector3.Subtract(newPoint2, floorPoint);
