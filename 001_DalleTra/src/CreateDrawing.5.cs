@@ -331,8 +331,8 @@ namespace DalleTra
                 // the front view's left edge 0.09 from the sheet origin.
                 viewPosition[0] = outlineLength / 2 + 0.09;
                 // When a top view exists, the front view's bottom margin is fixed at 0.09 and does
-                // not use the vertical gap. That same 0.09 is added in the top and right views'
-                // positions below, so the formulas must change together.
+                // not use the vertical gap. That same 0.09 is added in the top view's position
+                // below, so the two formulas must change together.
                 if (vertViews.Count > 1)
                 {
                     viewPosition[1] = outlineHeight / 2 + 0.09;
@@ -342,18 +342,20 @@ namespace DalleTra
                     viewPosition[1] = outlineHeight / 2 + vertViewGap;
                 }
                 horiViews[0].Position = viewPosition;
+                // The projected views line up with the front view's centre.
+                double frontX = viewPosition[0];
+                double frontY = viewPosition[1];
 
                 if (horiViews.Count > 1)
                 {
                     outline = (double[])horiViews[1].GetOutline();
                     double curoutlineLength = outline[2] - outline[0];
                     double curoutlineHeight = outline[3] - outline[1];
-                    // The right view's left edge sits one gap right of the front view, whose left
-                    // edge is at 0.09. E.g. with a front view 0.3 long, a right view 0.1 long and
-                    // a gap of 0.02, x = 0.09 + 0.3 + 0.02 + 0.05 = 0.46. Its centre is level with
-                    // the front view's.
-                    viewPosition[0] = 0.09 + outlineLength + (curoutlineLength / 2) + horiViewGap;
-                    viewPosition[1] = (outlineHeight / 2) + (vertViews.Count > 1 ? 0.09 : vertViewGap);
+                    // The right view's left edge sits one gap right of the front view's right
+                    // edge. E.g. with a front view 0.3 long centred at 0.24, a right view 0.1 long
+                    // and a gap of 0.02, x = 0.24 + 0.15 + 0.02 + 0.05 = 0.46.
+                    viewPosition[0] = frontX + (outlineLength / 2) + horiViewGap + (curoutlineLength / 2);
+                    viewPosition[1] = frontY;
                     horiViews[1].Position = viewPosition;
                 }
 
@@ -362,8 +364,7 @@ namespace DalleTra
                     outline = (double[])vertViews[1].GetOutline();
                     double curoutlineLength = outline[2] - outline[0];
                     double curoutlineHeight = outline[3] - outline[1];
-                    // The top view is centred above the front view.
-                    viewPosition[0] = outlineLength / 2 + 0.09;
+                    viewPosition[0] = frontX;
                     // The top view's vertical position stacks above the front view: 0.09 offset,
                     // plus the full front view height, plus half the top view height, plus the
                     // gap. E.g. with a front view 0.2 high, a top view 0.1 high and a gap of 0.03,

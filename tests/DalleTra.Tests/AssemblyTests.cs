@@ -11,7 +11,7 @@ namespace DalleTra.Tests
         static readonly string Straight = Tube("Tube", "Millimeters", Entities(Rectangle, "0,100,0", "0,100,300"), "<WallThickness>3</WallThickness><TubeName>T2</TubeName>");
         static readonly string Angled = Tube("Tube", "Millimeters", Entities(Round20, "0,0,0", "0,0,100,20", "100,50,100"), "<TubeName>T3</TubeName>");
 
-        static string Assembly(params string[] tubes) => File("<Assembly><Tubes>" + string.Concat(tubes) + "</Tubes><CreateDrawing>false</CreateDrawing></Assembly>");
+        internal static string Assembly(params string[] tubes) => File("<Assembly><Tubes>" + string.Concat(tubes) + "</Tubes><CreateDrawing>false</CreateDrawing></Assembly>");
 
         static string TrueView(string entities) => "<TrueView><WallThickness>1</WallThickness>" + entities + "</TrueView>";
 

@@ -74,7 +74,7 @@ namespace DalleTra.Tests
             var bare = Run.Tubes(Tube("TubeData", "Millimeters", Entities(Round20, "0,0,0", "100,0,0")));
             bare.Succeeded();
             Assert.Contains("Part1: Sweep1: circle radius 0.01", bare.Record);
-            var commented = Run.Tubes(File("<!-- three tubes -->" + Tube("Assembly", "Millimeters", "<Tubes>" + Tube("Tube", "Millimeters", Entities(Round20, "0,0,0", "100,0,0")) + "</Tubes>")));
+            var commented = Run.Tubes(AssemblyTests.Assembly(Tube("Tube", "Millimeters", Entities(Round20, "0,0,0", "100,0,0"))).Replace("<Assembly>", "<!-- one tube --><Assembly>"));
             commented.Succeeded();
             Assert.Contains("XML is of type assembly...", commented.Output);
         }
