@@ -355,7 +355,7 @@ namespace DalleTra
                 }
 
                 //Sort note positions in ascending order
-                sortedNotes = sortedNotes.OrderBy(distace => distace.Item2).ToList();
+                sortedNotes = sortedNotes.OrderBy(note => note.Item2).ToList();
                 
                 return sortedNotes;
             }

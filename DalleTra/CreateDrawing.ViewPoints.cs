@@ -14,39 +14,39 @@ namespace DalleTra
         /// </summary>
         private static SketchSegment CreateDatumLine(SldWorks swApp, ModelDoc2 drawModel, View view, double[] startPoint, double[] endPoint, string sketchPointName)
         {
-            SketchManager ом = null;
+            SketchManager sketchManager = null;
             try
             {
-                DrawingDoc ндрДок = (DrawingDoc)drawModel;
-                ом = drawModel.SketchManager;
+                DrawingDoc drawingDoc = (DrawingDoc)drawModel;
+                sketchManager = drawModel.SketchManager;
                 // AddToDB makes CreateLine add the segment directly without snapping to nearby
                 // geometry. The finally block always turns it off again, even on early returns.
-                ом.AddToDB = true;
-                SelectData данВыб = ((SelectionMgr)drawModel.SelectionManager).CreateSelectData();
-                данВыб.View = view;
-                MathUtility мУт = swApp.GetMathUtility();
+                sketchManager.AddToDB = true;
+                SelectData selectData = ((SelectionMgr)drawModel.SelectionManager).CreateSelectData();
+                selectData.View = view;
+                MathUtility mathUtility = swApp.GetMathUtility();
                 // Line coordinates must be in the view sketch's own space, so both endpoints are
                 // mapped through this transform. Z is zeroed afterwards to keep the line in the
                 // sketch plane.
-                MathTransform мТрансф = ((Sketch)view.GetSketch()).ModelToSketchTransform;
-                MathPoint мТочка = мУт.CreatePoint(startPoint);
-                мТочка = мТочка.MultiplyTransform(мТрансф);
-                startPoint = мТочка.ArrayData;
+                MathTransform sketchTransform = ((Sketch)view.GetSketch()).ModelToSketchTransform;
+                MathPoint mathPoint = mathUtility.CreatePoint(startPoint);
+                mathPoint = mathPoint.MultiplyTransform(sketchTransform);
+                startPoint = mathPoint.ArrayData;
                 startPoint[2] = 0;
-                мТочка = мУт.CreatePoint(endPoint);
-                мТочка = мТочка.MultiplyTransform(мТрансф);
-                endPoint = мТочка.ArrayData;
+                mathPoint = mathUtility.CreatePoint(endPoint);
+                mathPoint = mathPoint.MultiplyTransform(sketchTransform);
+                endPoint = mathPoint.ArrayData;
                 endPoint[2] = 0;
                 // The view is activated before CreateLine, so the line is drawn in this view's
                 // sketch.
-                if (!ндрДок.ActivateView(view.Name))
+                if (!drawingDoc.ActivateView(view.Name))
                 {
                     Log.Logger.Warning("ERROR: Failed to activate view '" + view.Name + "' to create datum line.");
                     return null;
                 }
-                SketchSegment отрез = ом.CreateLine(startPoint[0], startPoint[1], startPoint[2],
+                SketchSegment line = sketchManager.CreateLine(startPoint[0], startPoint[1], startPoint[2],
                                                     endPoint[0], endPoint[1], endPoint[2]);
-                if (отрез == null)
+                if (line == null)
                 {
                     Log.Logger.Warning("ERROR: Failed to create datum line in view '" + view.Name + "'.");
                     return null;
@@ -70,7 +70,7 @@ namespace DalleTra
                         Log.Logger.Warning("ERROR: Failed to select datum sketch point in view '" + view.Name + "'.");
                         return null;
                     }
-                    if (!отрез.Select4(true, данВыб))
+                    if (!line.Select4(true, selectData))
                     {
                         Log.Logger.Warning("ERROR: Failed to select datum line in view '" + view.Name + "'.");
                         return null;
@@ -80,7 +80,7 @@ namespace DalleTra
                     drawModel.SketchAddConstraints("sgCOINCIDENT");
                 }
                 drawModel.ClearSelection2(true);
-                return отрез;
+                return line;
             }
             catch (Exception ex)
             {
@@ -90,39 +90,39 @@ namespace DalleTra
             }
             finally
             {
-                if (ом != null)
+                if (sketchManager != null)
                 {
-                    ом.AddToDB = false;
+                    sketchManager.AddToDB = false;
                 }
             }
         }
 
 
         /// <summary>
-        /// The sketch point must already exist in the view. balloonLables must hold at least one
+        /// The sketch point must already exist in the view. balloonLabels must hold at least one
         /// label, because element 0 is read even in the error messages.
         /// </summary>
         private static Note CreateBalloon(ModelDoc2 drawModel,
                                           View view,
                                           SketchPoint sketchPoint,
-                                          List<string> balloonLables,
+                                          List<string> balloonLabels,
                                           string sketchPointName)
         {
             try
             {
-                SelectData данВыб = ((SelectionMgr)(drawModel.SelectionManager)).CreateSelectData();
-                данВыб.View = view;
-                BalloonOptions параБаллона = drawModel.Extension.CreateBalloonOptions();
+                SelectData selectData = ((SelectionMgr)(drawModel.SelectionManager)).CreateSelectData();
+                selectData.View = view;
+                BalloonOptions balloonOptions = drawModel.Extension.CreateBalloonOptions();
                 //Style: Circular - 1
-                параБаллона.Style = (int)swBalloonStyle_e.swBS_Circular;
+                balloonOptions.Style = (int)swBalloonStyle_e.swBS_Circular;
                 //Size: "Dynamically determine size" - 0
-                параБаллона.Size = (int)swBalloonFit_e.swBF_Tight;
+                balloonOptions.Size = (int)swBalloonFit_e.swBF_Tight;
                 //InnerTextType: Custom - 0
-                параБаллона.UpperTextContent = (int)swBalloonTextContent_e.swBalloonTextCustom;
+                balloonOptions.UpperTextContent = (int)swBalloonTextContent_e.swBalloonTextCustom;
                 //ShowQuantity - false
-                параБаллона.ShowQuantity = false;
+                balloonOptions.ShowQuantity = false;
 
-                //*** создание выносок
+                //Create the balloon
                 if (!drawModel.Extension.SelectByID2(
                                             sketchPointName,
                                             "EXTSKETCHPOINT",
@@ -134,54 +134,54 @@ namespace DalleTra
                                             null,
                                             0))
                 {
-                    Log.Logger.Warning("ERROR: Failed to select sketch point '" + balloonLables[0] + "' in view '" + view.Name + "' to create balloon.");
+                    Log.Logger.Warning("ERROR: Failed to select sketch point '" + balloonLabels[0] + "' in view '" + view.Name + "' to create balloon.");
                     return null;
                 }
-                Note выноска = null;
+                Note balloonNote = null;
                 // With more than one label a stacked balloon is inserted; with one label a single
                 // BOM balloon is inserted. Either way the new balloon attaches to the point
                 // selected above.
-                if (balloonLables.Count > 1)
+                if (balloonLabels.Count > 1)
                 {
-                    StackedBalloonOptions парСтекБл = drawModel.Extension.CreateStackedBalloonOptions();
-                    парСтекБл.StackDirection = (int)swStackBaloonDirection_e.swBALLOON_DIRECTION_RIGHTDOWN;
-                    парСтекБл.Style = (int)swBalloonStyle_e.swBS_Circular;
+                    StackedBalloonOptions stackedBalloonOptions = drawModel.Extension.CreateStackedBalloonOptions();
+                    stackedBalloonOptions.StackDirection = (int)swStackBaloonDirection_e.swBALLOON_DIRECTION_RIGHTDOWN;
+                    stackedBalloonOptions.Style = (int)swBalloonStyle_e.swBS_Circular;
                     //Size: "Dynamically determine size" - 0
-                    парСтекБл.Size = (int)swBalloonFit_e.swBF_Tight;
+                    stackedBalloonOptions.Size = (int)swBalloonFit_e.swBF_Tight;
                     //InnerTextType: Custom - 0
-                    парСтекБл.UpperTextContent = (int)swBalloonTextContent_e.swBalloonTextCustom;
+                    stackedBalloonOptions.UpperTextContent = (int)swBalloonTextContent_e.swBalloonTextCustom;
                     //ShowQuantity - false
-                    парСтекБл.ShowQuantity = false;
-                    выноска = drawModel.Extension.InsertStackedBalloon2(парСтекБл);
+                    stackedBalloonOptions.ShowQuantity = false;
+                    balloonNote = drawModel.Extension.InsertStackedBalloon2(stackedBalloonOptions);
                 }
                 else
                 {
-                    выноска = drawModel.Extension.InsertBOMBalloon2(параБаллона);
+                    balloonNote = drawModel.Extension.InsertBOMBalloon2(balloonOptions);
                 }
-                if (выноска == null)
+                if (balloonNote == null)
                 {
-                    Log.Logger.Warning("ERROR: Failed to create balloon for sketch point '" + balloonLables[0] + "' in view '" + view.Name + "' to create balloon.");
+                    Log.Logger.Warning("ERROR: Failed to create balloon for sketch point '" + balloonLabels[0] + "' in view '" + view.Name + "' to create balloon.");
                     return null;
                 }
                 // The first label goes on the base balloon, and the remaining labels are appended
                 // to the stack in order.
-                if (!выноска.SetText(balloonLables[0]))
+                if (!balloonNote.SetText(balloonLabels[0]))
                 {
-                    Log.Logger.Warning("ERROR: Failed to set balloon text for sketch point '" + balloonLables[0] + "' in view '" + view.Name + "' to create balloon.");
+                    Log.Logger.Warning("ERROR: Failed to set balloon text for sketch point '" + balloonLabels[0] + "' in view '" + view.Name + "' to create balloon.");
                     return null;
                 }
-                if (выноска.IsStackedBalloon())
+                if (balloonNote.IsStackedBalloon())
                 {
                     // The direction is set again on the stack object returned from the note.
-                    BalloonStack стекВыноска = выноска.GetBalloonStack();
-                    стекВыноска.Direction = (int)swStackBaloonDirection_e.swBALLOON_DIRECTION_RIGHTDOWN;
-                    for (int i = 1; i < balloonLables.Count; i++)
+                    BalloonStack balloonStack = balloonNote.GetBalloonStack();
+                    balloonStack.Direction = (int)swStackBaloonDirection_e.swBALLOON_DIRECTION_RIGHTDOWN;
+                    for (int i = 1; i < balloonLabels.Count; i++)
                     {
-                        стекВыноска.AddTo((int)swBalloonType_e.swBalloonType_Normal, balloonLables[i], (int)swStackedBalloonPosition_e.swTRAILING, string.Empty);
+                        balloonStack.AddTo((int)swBalloonType_e.swBalloonType_Normal, balloonLabels[i], (int)swStackedBalloonPosition_e.swTRAILING, string.Empty);
                     }
                 }
                 drawModel.ClearSelection2(true);
-                return выноска;
+                return balloonNote;
             }
             catch (Exception ex)
             {
@@ -209,7 +209,7 @@ namespace DalleTra
                 for (int sketchIndex = 0; sketchIndex < sketchDatas.Count; sketchIndex++)
                 {
                     Feature sketchFeat = sketchDatas[sketchIndex].SketchFeature;
-                    Component2 sketchComp = sketchDatas[sketchIndex].SketchComponent; //null для деталей
+                    Component2 sketchComp = sketchDatas[sketchIndex].SketchComponent; //null for parts
                     if(!UnblankTubePathSketch(
                                                 swApp,
                                                 drawModel,
@@ -220,10 +220,10 @@ namespace DalleTra
                     {
                         return null;
                     }
-                    List<SketchPoint> sketchPoints = sketchDatas[sketchIndex].SketchPoints; //по точкам эскиза
-                    //Перебираю точки в эскизах и выбираю для дальнейшей работы только те, которые не имеют
-                    //координат, соответствующих ранее найденным точкам. То есть, создаю список уникальных (для каждого
-                    //вида) точек.
+                    List<SketchPoint> sketchPoints = sketchDatas[sketchIndex].SketchPoints; //the sketch's points
+                    //Go through the sketch points and keep for further work only those whose coordinates
+                    //don't match a point found before, that is, build the list of the points unique to
+                    //this view.
                     for (int pointIndex = 0; pointIndex < sketchPoints.Count; pointIndex++)
                     {
                         // The selection name has the form "PointN@sketch@rootComponent@view", with
@@ -245,8 +245,8 @@ namespace DalleTra
                         // is passed through to CTMath.CompareArrays as is. Each new point is
                         // compared only against the unique list, so the first point found at a
                         // location owns it and the rest only add labels.
-                        int pdwv = sketchPointsDataWrtView.FindIndex(existingPoint => CTMath.CompareArrays(existingPoint, pointData, 0.1, 8));
-                        if (pdwv < 0)
+                        int existingPointIndex = sketchPointsDataWrtView.FindIndex(existingPoint => CTMath.CompareArrays(existingPoint, pointData, 0.1, 8));
+                        if (existingPointIndex < 0)
                         {
                             sketchPointsDataWrtView.Add(pointData);
                             List<string> labels = new List<string>();
@@ -267,7 +267,7 @@ namespace DalleTra
                         {
                             // The unique list and viewPointDatas grow together, so an index found
                             // in one addresses the same point in the other.
-                            ViewPointData viewPointData = viewPointDatas[pdwv];
+                            ViewPointData viewPointData = viewPointDatas[existingPointIndex];
                             viewPointData.BalloonLabels.Add(sketchDatas[sketchIndex].BalloonLabels[pointIndex]);
                             // A merged point becomes a datum once any of its source points is a
                             // datum; a later false never clears it.

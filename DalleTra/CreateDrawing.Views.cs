@@ -128,9 +128,9 @@ namespace DalleTra
         /// one datum flag per returned point, in the same order.
         /// </summary>
         private static List<SketchPoint>? GetSketchPointList(SldWorks swApp, ModelDoc2 partModel, Feature feature,
-            TubeEntity[] dataEntities,  UnitsSystem_e unitSystem, out List<string> balloonLables, out List<bool> datums)
+            TubeEntity[] dataEntities,  UnitsSystem_e unitSystem, out List<string> balloonLabels, out List<bool> datums)
         {
-            balloonLables = new List<string>();
+            balloonLabels = new List<string>();
             datums = new List<bool>();
             List<SketchPoint> sketchPoints = new List<SketchPoint>();
             try
@@ -148,10 +148,10 @@ namespace DalleTra
                     currPoint = Utils.ConvertToMeters(currPoint, unitSystem);
                     SketchPoint? sketchPoint = FindSketchPointFromModel(swApp, partModel, currPoint, pointArr);
                     // Checking for existing balloon label
-                    if (sketchPoint != null && !balloonLables.Any(label => string.Equals(label, balloonLabel, StringComparison.OrdinalIgnoreCase)))
+                    if (sketchPoint != null && !balloonLabels.Any(label => string.Equals(label, balloonLabel, StringComparison.OrdinalIgnoreCase)))
                     {
                         sketchPoints.Add(sketchPoint);
-                        balloonLables.Add(balloonLabel);
+                        balloonLabels.Add(balloonLabel);
                         datums.Add(isDatum);
                     }
                 }
