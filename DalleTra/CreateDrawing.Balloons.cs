@@ -231,8 +231,8 @@ namespace DalleTra
 
                 // Left and right lines are vertical, so the offset is applied along y. Down and up
                 // lines are horizontal, so it is applied along x.
-                if (dummyMagneticLine.StackDirection_e.Equals(swStackedBalloonDirection_e.swStackedBalloonDir_Left) ||
-                    dummyMagneticLine.StackDirection_e.Equals(swStackedBalloonDirection_e.swStackedBalloonDir_Right))
+                if (dummyMagneticLine.StackDirection.Equals(swStackedBalloonDirection_e.swStackedBalloonDir_Left) ||
+                    dummyMagneticLine.StackDirection.Equals(swStackedBalloonDirection_e.swStackedBalloonDir_Right))
                 {
                     balloonPosition[0] = dummyMagneticLine.StartPoint[0];
                     balloonPosition[1] = dummyMagneticLine.StartPoint[1] + position;
@@ -281,7 +281,7 @@ namespace DalleTra
                     balloonStack = (BalloonStack)balloonNote.GetBalloonStack();
                     if (balloonStack != null)
                     {
-                        balloonStack.Direction = (int)dummyMagneticLine.StackDirection_e;
+                        balloonStack.Direction = (int)dummyMagneticLine.StackDirection;
                     }
                 }
                 
@@ -326,8 +326,8 @@ namespace DalleTra
 
                     double notePositionDir = 0;
                     double magneticLinePositionDir = 0;
-                    if (dummyMagneticLine.StackDirection_e.Equals(swStackedBalloonDirection_e.swStackedBalloonDir_Left) ||
-                        dummyMagneticLine.StackDirection_e.Equals(swStackedBalloonDirection_e.swStackedBalloonDir_Right))
+                    if (dummyMagneticLine.StackDirection.Equals(swStackedBalloonDirection_e.swStackedBalloonDir_Left) ||
+                        dummyMagneticLine.StackDirection.Equals(swStackedBalloonDirection_e.swStackedBalloonDir_Right))
                     {
                         notePositionDir = notePosition[1];
                         magneticLinePositionDir = magneticLinePosition[1];
@@ -387,7 +387,7 @@ namespace DalleTra
 
                     // Groups are keyed by stack direction. Each guide line has its own direction,
                     // so there is one group per line.
-                    int positionIndex = dummyMagneticLineNoteList.FindIndex(dummyLine => dummyLine.Item1.StackDirection_e == dummyLines[lineIndex].StackDirection_e);
+                    int positionIndex = dummyMagneticLineNoteList.FindIndex(dummyLine => dummyLine.Item1.StackDirection == dummyLines[lineIndex].StackDirection);
                     if (positionIndex < 0)
                     {
                         List<Note> notes = new List<Note>();                        
@@ -516,7 +516,7 @@ namespace DalleTra
                 // sorting steps.
                 lineLength = Math.Round(CTMath.GetDistanceBetweenTwoPoints(new CTMath.CTPoint(p1), new CTMath.CTPoint(p2)), 8);
 
-                DummyMagneticLine magneticLine = new DummyMagneticLine() { StartPoint = p1, EndPoint = p2, Length = lineLength, StackDirection_e = swStackedBalloonDirection_e.swStackedBalloonDir_Left };
+                DummyMagneticLine magneticLine = new DummyMagneticLine() { StartPoint = p1, EndPoint = p2, Length = lineLength, StackDirection = swStackedBalloonDirection_e.swStackedBalloonDir_Left };
                 dummyMagneticLines.Add(magneticLine);
 
                 //RightLine
@@ -530,7 +530,7 @@ namespace DalleTra
                 p2[1] = viewOutline[3] + 0.01;
                 lineLength = Math.Round(CTMath.GetDistanceBetweenTwoPoints(new CTMath.CTPoint(p1), new CTMath.CTPoint(p2)), 8);
 
-                magneticLine = new DummyMagneticLine() { StartPoint = p1, EndPoint = p2, Length = lineLength, StackDirection_e = swStackedBalloonDirection_e.swStackedBalloonDir_Right };
+                magneticLine = new DummyMagneticLine() { StartPoint = p1, EndPoint = p2, Length = lineLength, StackDirection = swStackedBalloonDirection_e.swStackedBalloonDir_Right };
                 dummyMagneticLines.Add(magneticLine);
 
                 //DownLine
@@ -546,7 +546,7 @@ namespace DalleTra
                 p2[1] = viewOutline[1] - 0.01;
                 lineLength = Math.Round(CTMath.GetDistanceBetweenTwoPoints(new CTMath.CTPoint(p1), new CTMath.CTPoint(p2)), 8);
 
-                magneticLine = new DummyMagneticLine() { StartPoint = p1, EndPoint = p2, Length = lineLength, StackDirection_e = swStackedBalloonDirection_e.swStackedBalloonDir_Down };
+                magneticLine = new DummyMagneticLine() { StartPoint = p1, EndPoint = p2, Length = lineLength, StackDirection = swStackedBalloonDirection_e.swStackedBalloonDir_Down };
                 dummyMagneticLines.Add(magneticLine);
 
                 //UpLine
@@ -560,7 +560,7 @@ namespace DalleTra
                 p2[1] = viewOutline[3] + 0.01;
                 lineLength = Math.Round(CTMath.GetDistanceBetweenTwoPoints(new CTMath.CTPoint(p1), new CTMath.CTPoint(p2)), 8);
 
-                magneticLine = new DummyMagneticLine() { StartPoint = p1, EndPoint = p2, Length = lineLength, StackDirection_e = swStackedBalloonDirection_e.swStackedBalloonDir_Up };
+                magneticLine = new DummyMagneticLine() { StartPoint = p1, EndPoint = p2, Length = lineLength, StackDirection = swStackedBalloonDirection_e.swStackedBalloonDir_Up };
                 dummyMagneticLines.Add(magneticLine);
 
                 if (dummyMagneticLines.Count == 0)

@@ -30,31 +30,31 @@ namespace DalleTra
 
                 Log.Logger.Information("Saving active model...");
 
-                string assemblyTemplate = string.Empty;
+                string modelPath = string.Empty;
 
                 // Any document type other than an assembly is saved as a part file.
                 if (docType == (int)swDocumentTypes_e.swDocASSEMBLY)
                 {
                     // The new file goes in the folder of filePath, with modelName as its file
                     // name.
-                    assemblyTemplate = Path.Combine(Path.GetDirectoryName(filePath), modelName + ".sldasm");
+                    modelPath = Path.Combine(Path.GetDirectoryName(filePath), modelName + ".sldasm");
                 }
                 else
                 {
-                    assemblyTemplate = Path.Combine(Path.GetDirectoryName(filePath), modelName + ".sldprt");
+                    modelPath = Path.Combine(Path.GetDirectoryName(filePath), modelName + ".sldprt");
                 }
 
                 int error = -1;
 
                 // The active document is saved under the new name; on success the method returns
                 // ActiveDoc again rather than a reference taken before the save.
-                if (!CTModel.SaveModel((ModelDoc2)swApp.ActiveDoc, assemblyTemplate, null, false, ref error))
+                if (!CTModel.SaveModel((ModelDoc2)swApp.ActiveDoc, modelPath, null, false, ref error))
                 {
                     Log.Logger.Warning("ERROR: Failed to save active model.");
                     return null;
                 }
 
-                Log.Logger.Information("Active model saved as: " + assemblyTemplate);
+                Log.Logger.Information("Active model saved as: " + modelPath);
 
                 return swApp.ActiveDoc;
             }

@@ -131,7 +131,7 @@ namespace DalleTra
                         else
                         {
                             var points = new List<Point>();
-                            var filesToRemove = new List<string>();
+                            var partFiles = new List<string>();
                             foreach (var tube in tubeAssembly.Tubes)
                             {
                                 Log.Logger.Information("Creating part document for tube #" + (tubeAssembly.Tubes.IndexOf(tube) + 1) + "...");
@@ -173,9 +173,9 @@ namespace DalleTra
                                     var p = new Point(massProperties.CenterOfMass);
                                     points.Add(p);
                                     // A point and a file are added only on a successful save, so
-                                    // points and filesToRemove stay in step and the index of one
+                                    // points and partFiles stay in step and the index of one
                                     // matches the other.
-                                    filesToRemove.Add(outFile);
+                                    partFiles.Add(outFile);
                                 }
                                 else
                                 {
@@ -189,25 +189,25 @@ namespace DalleTra
                             tubeModeler.CreateNewDocument(swUserPreferenceStringValue_e.swDefaultTemplateAssembly);
                             var modelDocument = tubeModeler.SwApp.ActiveDoc as ModelDoc2;
                             var assembly = modelDocument as AssemblyDoc;
-                            foreach (var file in filesToRemove)
+                            foreach (var file in partFiles)
                             {
-                                Log.Logger.Information("Inserting tube component #" + (filesToRemove.IndexOf(file) + 1));
-                                var p = points[filesToRemove.IndexOf(file)];
+                                Log.Logger.Information("Inserting tube component #" + (partFiles.IndexOf(file) + 1));
+                                var p = points[partFiles.IndexOf(file)];
                                 // The component is inserted at the center of mass measured from
                                 // its saved part.
                                 var insertedComponent = assembly.AddComponent5(file, 0, "", false, "",
                                     p.X, p.Y, p.Z);
                                 // The first component is unfixed, because an assembly fixes its
                                 // first component by default.
-                                if (filesToRemove.IndexOf(file) == 0)
+                                if (partFiles.IndexOf(file) == 0)
                                 {
-                                    Log.Logger.Information("floating tube component #" + (filesToRemove.IndexOf(file) + 1));
+                                    Log.Logger.Information("floating tube component #" + (partFiles.IndexOf(file) + 1));
                                     insertedComponent.Select2(false, -1);
                                     assembly.UnfixComponent();
                                 }
                                 insertedComponent.Select2(false, -1);
                                 var mathTransform = (tubeModeler.SwApp.GetMathUtility() as MathUtility).CreateTransform(Array.Empty<double>()) as MathTransform;
-                                Log.Logger.Information("position tube component #" + (filesToRemove.IndexOf(file) + 1));
+                                Log.Logger.Information("position tube component #" + (partFiles.IndexOf(file) + 1));
                                 insertedComponent.Transform2 = mathTransform;
                                 // Closes the separate part document by its saved path once it is
                                 // in the assembly.

@@ -45,7 +45,7 @@ namespace DalleTra
         internal double[] StartPoint { get; set; }
         internal double[] EndPoint { get; set; }
         internal double Length { get; set; }
-        internal swStackedBalloonDirection_e StackDirection_e { get; set; }
+        internal swStackedBalloonDirection_e StackDirection { get; set; }
 
     }
 

@@ -599,7 +599,7 @@ namespace DalleTra
                     // A zero origin and the Z axis mean the corners are rotated about the sketch
                     // origin, which lies on the path start. Rotating three corners is enough
                     // because Create3PointCornerRectangle infers the fourth.
-                    var sketchPlane = new double[3];
+                    var origin = new double[3];
                     var zAxis = new double[] { 0, 0, 1 };
                     // The corners are centered on the origin. For example, width 40 and height 20
                     // in millimeters give p1 (-0.02, -0.01), p2 (0.02, -0.01) and p3 (0.02, 0.01)
@@ -607,9 +607,9 @@ namespace DalleTra
                     double[] p1 = new double[] { 0 - halfWidth, 0 - halfHeight, 0 };
                     double[] p2 = new double[] { 0 + halfWidth, 0 - halfHeight, 0 };
                     double[] p3 = new double[] { 0 + halfWidth, 0 + halfHeight, 0 };
-                    p1 = Utils.RotatePointAroundAxis(SwApp, sketchPlane, zAxis, profileAngle, p1);
-                    p2 = Utils.RotatePointAroundAxis(SwApp, sketchPlane, zAxis, profileAngle, p2);
-                    p3 = Utils.RotatePointAroundAxis(SwApp, sketchPlane, zAxis, profileAngle, p3);
+                    p1 = Utils.RotatePointAroundAxis(SwApp, origin, zAxis, profileAngle, p1);
+                    p2 = Utils.RotatePointAroundAxis(SwApp, origin, zAxis, profileAngle, p2);
+                    p3 = Utils.RotatePointAroundAxis(SwApp, origin, zAxis, profileAngle, p3);
                     skManager.CreatePoint(p1[0], p1[1], p1[2]);
                     skManager.CreatePoint(p2[0], p2[1], p2[2]);
                     skManager.CreatePoint(p3[0], p3[1], p3[2]);
@@ -703,9 +703,9 @@ namespace DalleTra
                 }
                 var treeModel = SwModel;
                 var skProfile = (Sketch)swFeat.GetSpecificFeature2();
-                var ptsArray = (object[])skProfile.GetSketchSegments();
+                var segments = (object[])skProfile.GetSketchSegments();
                 var refPlanes = new List<RefPlane>();
-                foreach (SketchSegment skLine in ptsArray)
+                foreach (SketchSegment skLine in segments)
                 {
                     SketchPoint skPoint = null;
                     switch (skLine.GetType())

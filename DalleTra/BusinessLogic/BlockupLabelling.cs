@@ -105,12 +105,12 @@ namespace DalleTra.BusinessLogic
             // The floor direction vector, not a point, is handed over as the first argument here;
             // the body's extreme point along that direction is passed separately as
             // vlData.ModelExtremePoint.
-            Vector3 modelExtremePoint = new((float)vlData.FloorBoundVector.ArrayData[0], (float)vlData.FloorBoundVector.ArrayData[1], (float)vlData.FloorBoundVector.ArrayData[2]);
+            Vector3 floorBoundVector = new((float)vlData.FloorBoundVector.ArrayData[0], (float)vlData.FloorBoundVector.ArrayData[1], (float)vlData.FloorBoundVector.ArrayData[2]);
 
             // Calculate blockup distance.
             // Requires the inner diameter of the tube to be passed for a proper calculation.
             float innerRadius = (float)Utils.ConvertToMeters(tube.Entities[0].Diameter, tube.UnitSystem) / 2;
-            Vector3 modelBlockupPoint = bmData.GetBlockupPoint(modelExtremePoint, vlData.ModelExtremePoint, innerRadius, out blockupDistance);
+            Vector3 modelBlockupPoint = bmData.GetBlockupPoint(floorBoundVector, vlData.ModelExtremePoint, innerRadius, out blockupDistance);
 
             var modelBlockupPointObj = (MathPoint)SwMath.CreatePoint(new double[] { modelBlockupPoint.X, modelBlockupPoint.Y, modelBlockupPoint.Z });
 

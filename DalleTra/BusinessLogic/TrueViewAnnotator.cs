@@ -523,12 +523,12 @@ namespace DalleTra.BusinessLogic
                 double[] outline = swView.GetOutline();
                 // The outline corners in sheet space are mapped into view space so the datum lines
                 // span the whole visible width and height of the view.
-                var xOval2 = dt.SheetPointToViewSpace(new double[] { outline[0], outline[1], 0 }, swView);
-                var xOval1 = dt.SheetPointToViewSpace(new double[] { outline[2], outline[3], 0 }, swView);
+                var viewBottomLeft = dt.SheetPointToViewSpace(new double[] { outline[0], outline[1], 0 }, swView);
+                var viewTopRight = dt.SheetPointToViewSpace(new double[] { outline[2], outline[3], 0 }, swView);
                 // create datum lines across the view through the datum point, select each to constrain it
-                ((SketchSegment)swSketchMgr.CreateLine(xOval2.ArrayData[0], viewSketchPoint.ArrayData[1], 0, xOval1.ArrayData[0], viewSketchPoint.ArrayData[1], 0)).Select(false);
+                ((SketchSegment)swSketchMgr.CreateLine(viewBottomLeft.ArrayData[0], viewSketchPoint.ArrayData[1], 0, viewTopRight.ArrayData[0], viewSketchPoint.ArrayData[1], 0)).Select(false);
                 drawModel.SketchAddConstraints("sgHORIZONTAL2D");
-                ((SketchSegment)swSketchMgr.CreateLine(viewSketchPoint.ArrayData[0], xOval2.ArrayData[1], 0, viewSketchPoint.ArrayData[0], xOval1.ArrayData[1], 0)).Select(false);
+                ((SketchSegment)swSketchMgr.CreateLine(viewSketchPoint.ArrayData[0], viewBottomLeft.ArrayData[1], 0, viewSketchPoint.ArrayData[0], viewTopRight.ArrayData[1], 0)).Select(false);
                 drawModel.SketchAddConstraints("sgVERTICAL2D");
 
                 swSketchMgr.AddToDB = false;

@@ -76,7 +76,7 @@ namespace DalleTra.BusinessLogic
                     bool firstViewPlaced = false;
                     double[] groupOutline = new double[2];
 
-                    foreach (TrueView tv in tube.TrueViewsData.TrueViews)
+                    foreach (TrueView trueView in tube.TrueViewsData.TrueViews)
                     {
                         trueViewIndex++;
 
@@ -167,7 +167,7 @@ namespace DalleTra.BusinessLogic
                         drawingDoc.ActivateView(view.Name);
                         Tva = new TrueViewAnnotator(SwApp, TubeDrawing, TubeModel, tube, false);
 
-                        if (!Tva.CreateAnnotations(view, tv))
+                        if (!Tva.CreateAnnotations(view, trueView))
                             Serilog.Log.Logger.Error("Failed to create TrueView annotations!");
 
                         // Set next y value above the graphical true view, or start a new column
@@ -215,20 +215,20 @@ namespace DalleTra.BusinessLogic
                                                                           // *Note: not a reliable way of knowing the position of the rightmost main view
             currentView = currentView.GetNextView();                      // <--- First main model view
 
-            double retX = 0;
+            double rightmostX = 0;
 
             while (currentView != null)
             {
                 double[] viewOutline = currentView.GetOutline();
 
-                if (viewOutline[2] > retX)
+                if (viewOutline[2] > rightmostX)
                 {
-                    retX = viewOutline[2];
+                    rightmostX = viewOutline[2];
                 }
                 currentView = currentView.GetNextView();
             }
 
-            return retX;
+            return rightmostX;
         }
     }
 }

@@ -16,11 +16,11 @@ namespace DalleTra.Helpers
 
             //transfrom into view space
             var modelToView = view.ModelToViewTransform;
-            MathTransform modelTo3rdXForm = view.GetSketch().ModelToSketchTransform;
+            MathTransform modelToSketch = view.GetSketch().ModelToSketchTransform;
             // The order matters: the point goes into view space first, and only then is the sketch
             // transform applied.
             point = point.MultiplyTransform(modelToView);
-            point = point.MultiplyTransform(modelTo3rdXForm);
+            point = point.MultiplyTransform(modelToSketch);
             return point;
         }
 
@@ -62,7 +62,7 @@ namespace DalleTra.Helpers
         {
 
             double[] viewXFormDbl = view.GetXform();
-            var sheetScaleTruth = GetSheetScale();
+            var sheetScale = GetSheetScale();
             // Elements 0 and 1 of the view transform are the origin and element 2 is the scale. A
             // zero scale makes the later 1 / viewScale infinite.
             var viewScale = viewXFormDbl[2];
@@ -79,8 +79,8 @@ namespace DalleTra.Helpers
 
             var viewPointDbl2 = new double[] 
             {
-                viewPoint2.ArrayData[0] + (viewXFormDbl[0] / sheetScaleTruth),
-                viewPoint2.ArrayData[1] + (viewXFormDbl[1] / sheetScaleTruth),
+                viewPoint2.ArrayData[0] + (viewXFormDbl[0] / sheetScale),
+                viewPoint2.ArrayData[1] + (viewXFormDbl[1] / sheetScale),
                 (viewPoint2.ArrayData[2])
             };
             var viewPoint3 = SwMath.CreatePoint(viewPointDbl2);

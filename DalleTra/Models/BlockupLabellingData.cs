@@ -80,17 +80,17 @@ namespace DalleTra.Models
         /// <returns></returns>
         public Vector3 GetBlockupPoint(Vector3 floorBoundVector, Vector3 floorPoint, float tubeRadius, out double blockupDistance)
         {
-            Vector3 MidPoint = new Vector3((float)X, (float)Y, (float)Z);
-            Vector3 segmentvector = GetSegmentUnitVector();
+            Vector3 midPoint = new Vector3((float)X, (float)Y, (float)Z);
+            Vector3 segmentVector = GetSegmentUnitVector();
             // vectorZ is normal to both the segment and the floor direction. If the segment is
             // parallel to floorBoundVector, the cross product is zero and the result is NaN.
-            Vector3 vectorZ = Vector3.Normalize(Vector3.Cross(segmentvector, floorBoundVector));
+            Vector3 vectorZ = Vector3.Normalize(Vector3.Cross(segmentVector, floorBoundVector));
 
             // Crossing vectorZ with the segment gives a direction perpendicular to the tube but in
             // the plane of the floor vector. Moving tubeRadius along it, one way or the other,
             // reaches the tube surface on either side of the midpoint.
-            Vector3 newPoint1 = (Vector3.Cross(vectorZ, segmentvector) * tubeRadius) + MidPoint ;
-            Vector3 newPoint2 = MidPoint - (Vector3.Cross(vectorZ, segmentvector) * tubeRadius);
+            Vector3 newPoint1 = (Vector3.Cross(vectorZ, segmentVector) * tubeRadius) + midPoint ;
+            Vector3 newPoint2 = midPoint - (Vector3.Cross(vectorZ, segmentVector) * tubeRadius);
 
             Vector3 newVec1 = Vector3.Subtract(newPoint1, floorPoint);
             Vector3 newVec2 = Vector3.Subtract(newPoint2, floorPoint);
@@ -98,17 +98,17 @@ namespace DalleTra.Models
 
             // The absolute projection onto floorBoundVector gives the distance along the floor
             // direction. It equals the true length only when floorBoundVector has unit length.
-            float IntercectDistance1 = Math.Abs(Vector3.Dot(newVec1, floorBoundVector));
-            float IntercectDistance2 = Math.Abs(Vector3.Dot(newVec2, floorBoundVector));
+            float intersectDistance1 = Math.Abs(Vector3.Dot(newVec1, floorBoundVector));
+            float intersectDistance2 = Math.Abs(Vector3.Dot(newVec2, floorBoundVector));
 
-            if(IntercectDistance1 <= IntercectDistance2)
+            if(intersectDistance1 <= intersectDistance2)
             {
-                blockupDistance = IntercectDistance1;
+                blockupDistance = intersectDistance1;
                 return newPoint1;
             }
             else
             {
-                blockupDistance = IntercectDistance2;
+                blockupDistance = intersectDistance2;
                 return newPoint2;
             }
         }
