@@ -68,7 +68,7 @@ namespace DalleTra
                 }
                 
                 //Create balloons and datum lines
-                if (!CreateBalloonsAndDatumLines(swApp, activeModel, drawModel, (List<SketchData>)sketchDatas))
+                if (!CreateBalloonsAndDatumLines(swApp, activeModel, drawModel, sketchDatas))
                 {
                     return false;
                 }
@@ -91,8 +91,8 @@ namespace DalleTra
                 DrawingDoc drawingDoc = (DrawingDoc)drawModel;
                 // In the SolidWorks API the first view returned is the sheet itself. The extra
                 // GetNextView call skips it, so only real drawing views are processed.
-                View view = (View)drawingDoc.GetFirstView();
-                view = (View)view.GetNextView();
+                View view = drawingDoc.GetFirstView();
+                view = view.GetNextView();
                 
                 while (view != null)
                 {
@@ -107,7 +107,7 @@ namespace DalleTra
                     {
                         // The outline holds sheet coordinates as [xMin, yMin, xMax, yMax]. The
                         // guide lines and datum lines are both built from it.
-                        double[] viewOutline = (double[])view.GetOutline();
+                        double[] viewOutline = view.GetOutline();
 
                         Log.Logger.Information("Creating balloons and datum lines in view '" + view.Name + "'...");
 
@@ -138,7 +138,7 @@ namespace DalleTra
                     }
 
                     //Find next drawing view
-                    view = (View)view.GetNextView();
+                    view = view.GetNextView();
                 }
 
                 return true;
@@ -244,7 +244,7 @@ namespace DalleTra
                 }
              
                 // The position is in sheet coordinates, the same space as the view outline.
-                if (!((Annotation)balloonNote.GetAnnotation()).SetPosition(balloonPosition[0], balloonPosition[1], balloonPosition[2]))
+                if (!balloonNote.GetAnnotation().SetPosition(balloonPosition[0], balloonPosition[1], balloonPosition[2]))
                 {
                     Log.Logger.Warning("ERROR: Failed to set position of balloon '" + balloonNote.GetText() + "' in view '" + view.Name + "'.");
                     return false;
@@ -322,7 +322,7 @@ namespace DalleTra
                     double[] notePosition = (double[])annotation.GetPosition();
                     // Only the coordinate along the line's run is compared. That is y for vertical
                     // lines and x for horizontal ones.
-                    double[] magneticLinePosition = (double[])dummyMagneticLine.StartPoint;
+                    double[] magneticLinePosition = dummyMagneticLine.StartPoint;
 
                     double notePositionDir = 0;
                     double magneticLinePositionDir = 0;

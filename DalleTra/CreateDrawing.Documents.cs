@@ -82,7 +82,7 @@ namespace DalleTra
 
                 // The drawing template comes from the user preference, which may be set to a path
                 // that no longer exists, so both empty and missing paths stop here.
-                if (!System.IO.File.Exists(defaultDocTemplate))
+                if (!File.Exists(defaultDocTemplate))
                 {
                     Log.Logger.Warning("ERROR: Drawing template '" + defaultDocTemplate + "' does not exist.");
                     return null;

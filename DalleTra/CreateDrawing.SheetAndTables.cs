@@ -88,7 +88,7 @@ namespace DalleTra
             try
             {
                 double[] frontPosition = (double[])frontView.Position;
-                double[] frontOutline = (double[])frontView.GetOutline();
+                double[] frontOutline = frontView.GetOutline();
                 double x = frontPosition[0];
                 double y = frontPosition[1];
 

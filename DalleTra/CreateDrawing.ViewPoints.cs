@@ -22,13 +22,13 @@ namespace DalleTra
                 // AddToDB makes CreateLine add the segment directly without snapping to nearby
                 // geometry. The finally block always turns it off again, even on early returns.
                 sketchManager.AddToDB = true;
-                SelectData selectData = ((SelectionMgr)drawModel.SelectionManager).CreateSelectData();
+                SelectData selectData = drawModel.SelectionManager.CreateSelectData();
                 selectData.View = view;
                 MathUtility mathUtility = swApp.GetMathUtility();
                 // Line coordinates must be in the view sketch's own space, so both endpoints are
                 // mapped through this transform. Z is zeroed afterwards to keep the line in the
                 // sketch plane.
-                MathTransform sketchTransform = ((Sketch)view.GetSketch()).ModelToSketchTransform;
+                MathTransform sketchTransform = view.GetSketch().ModelToSketchTransform;
                 MathPoint mathPoint = mathUtility.CreatePoint(startPoint);
                 mathPoint = mathPoint.MultiplyTransform(sketchTransform);
                 startPoint = mathPoint.ArrayData;
@@ -110,7 +110,7 @@ namespace DalleTra
         {
             try
             {
-                SelectData selectData = ((SelectionMgr)(drawModel.SelectionManager)).CreateSelectData();
+                SelectData selectData = drawModel.SelectionManager.CreateSelectData();
                 selectData.View = view;
                 BalloonOptions balloonOptions = drawModel.Extension.CreateBalloonOptions();
                 //Style: Circular - 1

@@ -21,7 +21,7 @@ namespace DalleTra
         {
             try
             {
-                Feature feature = (Feature)partModel.FirstFeature();
+                Feature feature = partModel.FirstFeature();
                 while (feature != null)
                 {
                     // If outputting an assembly, the tube names are not important
@@ -39,7 +39,7 @@ namespace DalleTra
                             return feature;
                         }
                     }
-                    feature = (Feature)feature.GetNextFeature();
+                    feature = feature.GetNextFeature();
                 }
                 Log.Logger.Warning($"ERROR: Failed to get tube path sketch from '{Path.GetFileName(partModel.GetPathName())}'.");
                 return null;
@@ -69,7 +69,7 @@ namespace DalleTra
                 // throw here and be logged as an unhandled exception.
                 Face2 face = (Face2)faceArr[0];
                 // Getting tube name from 1st face
-                tubeName = ((Body2)face.GetBody()).Name;
+                tubeName = face.GetBody().Name;
                 if (tubeName == null)
                 {
                     Log.Logger.Warning($"ERROR: Failed to get tube name from '{Path.GetFileName(partModel.GetPathName())}'.");
@@ -323,7 +323,7 @@ namespace DalleTra
 
                 // The outline is read as [xmin, ymin, xmax, ymax]. The front view's size is
                 // captured once here and is reused to place both projected views.
-                double[] outline = (double[])horiViews[0].GetOutline();
+                double[] outline = horiViews[0].GetOutline();
                 double outlineLength = outline[2] - outline[0];
                 double outlineHeight = outline[3] - outline[1];
 
@@ -348,7 +348,7 @@ namespace DalleTra
 
                 if (horiViews.Count > 1)
                 {
-                    outline = (double[])horiViews[1].GetOutline();
+                    outline = horiViews[1].GetOutline();
                     double curoutlineLength = outline[2] - outline[0];
                     double curoutlineHeight = outline[3] - outline[1];
                     // The right view's left edge sits one gap right of the front view's right
@@ -361,7 +361,7 @@ namespace DalleTra
 
                 if (vertViews.Count > 1)
                 {
-                    outline = (double[])vertViews[1].GetOutline();
+                    outline = vertViews[1].GetOutline();
                     double curoutlineLength = outline[2] - outline[0];
                     double curoutlineHeight = outline[3] - outline[1];
                     viewPosition[0] = frontX;
@@ -397,7 +397,7 @@ namespace DalleTra
             {
                 foreach (View vView in vertViews)
                 {
-                    double[] outline = (double[])vView.GetOutline();
+                    double[] outline = vView.GetOutline();
                     double viewHeight = Math.Round(outline[3] - outline[1], 8);
                     outlineHeight += viewHeight;
                 }
@@ -424,7 +424,7 @@ namespace DalleTra
             {
                 foreach (View hView in horiViews)
                 {
-                    double[] outline = (double[])hView.GetOutline();
+                    double[] outline = hView.GetOutline();
                     double viewLength = Math.Round(outline[2] - outline[0], 8);
                     outlineLength += viewLength;
                 }

@@ -26,7 +26,7 @@ namespace DalleTra
                 }
 
                 // Only part documents get their tube bodies renamed; assemblies skip this step.
-                if ((model as ModelDoc2).GetType() == (int)swDocumentTypes_e.swDocPART)
+                if (model.GetType() == (int)swDocumentTypes_e.swDocPART)
                 {
                     if (!(RenameTubeBodies(swApp, model, tubeData)))
                     {
@@ -61,7 +61,7 @@ namespace DalleTra
 
                 // The true-length views come after the sketch points and before the tables, and
                 // they have no result to check.
-                DalleTra.BusinessLogic.TrueViewBuilder trueViewBuilder = new DalleTra.BusinessLogic.TrueViewBuilder(swApp, dwg, model, tubeData);
+                TrueViewBuilder trueViewBuilder = new TrueViewBuilder(swApp, dwg, model, tubeData);
                 trueViewBuilder.CreateTrueViews();
 
                 if (!(CreateTables(swApp, model, dwg, tubeData)))

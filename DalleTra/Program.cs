@@ -95,8 +95,7 @@ namespace DalleTra
                 else if (tubeData is TubeAssembly)
                 {
                     Log.Logger.Information("XML is of type assembly...");
-                    var connected = tubeModeler.Init().Result;
-                    if (!connected)
+                    if (!tubeModeler.Init().Result)
                     {
                         MessageBox.Show("My.Resources.IDS_ERR_CONNECT_TO_SW", "My.Resources.IDS_PROJECT_TITLE", MessageBoxButtons.OK, MessageBoxIcon.Error);
                         return;
@@ -150,28 +149,26 @@ namespace DalleTra
                                 modelDoc.ForceRebuild3(false);
 
                                 Log.Logger.Information("Saving tube #" + (tubeAssembly.Tubes.IndexOf(tube) + 1) + "...");
-                                var outFile = string.Empty;                                
                                 // Without drawings each tube part goes to the temp folder under
                                 // its one-based index, for example the third tube becomes
                                 // 3.sldprt.
-                                outFile = Path.Combine(Path.GetTempPath(), (tubeAssembly.Tubes.IndexOf(tube) + 1) + ".sldprt");
+                                var outFile = Path.Combine(Path.GetTempPath(), (tubeAssembly.Tubes.IndexOf(tube) + 1) + ".sldprt");
                                 if (tubeData.CreateDrawing)
                                 {
                                     // A tube name that is empty or would resolve outside the input
                                     // file's folder is replaced by its one-based index, so the
                                     // saved part always stays beside the input file.
-                                    if(string.IsNullOrEmpty(tubeAssembly.Tubes[tubeAssembly.Tubes.IndexOf(tube)].TubeName) ||
-                                        !IsInsideFolder(Path.GetDirectoryName(filePath), tubeAssembly.Tubes[tubeAssembly.Tubes.IndexOf(tube)].TubeName + ".sldprt")) 
-                                        tubeAssembly.Tubes[tubeAssembly.Tubes.IndexOf(tube)].TubeName = (tubeAssembly.Tubes.IndexOf(tube) + 1).ToString();
-                                    outFile = Path.Combine(Path.GetDirectoryName(filePath), tubeAssembly.Tubes[tubeAssembly.Tubes.IndexOf(tube)].TubeName + ".sldprt");
+                                    if(string.IsNullOrEmpty(tube.TubeName) ||
+                                        !IsInsideFolder(Path.GetDirectoryName(filePath), tube.TubeName + ".sldprt")) 
+                                        tube.TubeName = (tubeAssembly.Tubes.IndexOf(tube) + 1).ToString();
+                                    outFile = Path.Combine(Path.GetDirectoryName(filePath), tube.TubeName + ".sldprt");
                                 }
                                 
                                 if (modelDoc.SaveAs(outFile))
                                 {
                                     Log.Logger.Information("Saved tube #" + (tubeAssembly.Tubes.IndexOf(tube) + 1) + " to " + outFile);
                                     var massProperties = modelDoc.Extension.CreateMassProperty();
-                                    var p = new Point(massProperties.CenterOfMass);
-                                    points.Add(p);
+                                    points.Add(new Point(massProperties.CenterOfMass));
                                     // A point and a file are added only on a successful save, so
                                     // points and partFiles stay in step and the index of one
                                     // matches the other.
@@ -206,7 +203,7 @@ namespace DalleTra
                                     assembly.UnfixComponent();
                                 }
                                 insertedComponent.Select2(false, -1);
-                                var mathTransform = (tubeModeler.SwApp.GetMathUtility() as MathUtility).CreateTransform(Array.Empty<double>()) as MathTransform;
+                                var mathTransform = tubeModeler.SwApp.GetMathUtility().CreateTransform(Array.Empty<double>()) as MathTransform;
                                 Log.Logger.Information("position tube component #" + (partFiles.IndexOf(file) + 1));
                                 insertedComponent.Transform2 = mathTransform;
                                 // Closes the separate part document by its saved path once it is

@@ -238,9 +238,7 @@ namespace DalleTra
                 // it to the wall thickness. Zero or negative thickness leaves a solid sweep.
                 if (tubeData.WallThickness > 0) // Check for shell
                 {
-                    var shellThickness = tubeData.WallThickness;
-                    IFace2[] shellStops = stopFaces;
-                    swFeat = CreateShell(shellThickness, shellStops, tubeData.UnitSystem);
+                    swFeat = CreateShell(tubeData.WallThickness, stopFaces, tubeData.UnitSystem);
                     if (swFeat == null)
                     {
                         return false;
@@ -339,9 +337,7 @@ namespace DalleTra
 
                 if (tubeData.WallThickness > 0) // Check for shell
                 {
-                    var shellThickness = tubeData.WallThickness;
-                    IFace2[] shellStops = stopFaces;
-                    swFeat = CreateShell(shellThickness, shellStops, tubeData.UnitSystem);
+                    swFeat = CreateShell(tubeData.WallThickness, stopFaces, tubeData.UnitSystem);
                     if (swFeat == null)
                     {
                         return false;
@@ -431,8 +427,7 @@ namespace DalleTra
             // The code passes user preference 263 together with a swUnitSystem_e value as the
             // document's unit system.
             const int UserPreferenceValue = 263;
-            int UnitSystemInt = (int)UnitSystem_EnumId;
-            bool UnitSystemSetStatus = SwModel.Extension.SetUserPreferenceInteger(UserPreferenceValue, 0, UnitSystemInt);
+            bool UnitSystemSetStatus = SwModel.Extension.SetUserPreferenceInteger(UserPreferenceValue, 0, (int)UnitSystem_EnumId);
             if (!UnitSystemSetStatus)
             {
                 Log.Logger.Information("The application was not able to set the system units for the model document entitled " + SwModel.GetTitle());
@@ -454,8 +449,7 @@ namespace DalleTra
         /// <returns>A IFeature pointer to the sketch.</returns>
         private IFeature GeneratePath(TubeEntity[] entities, UnitsSystem_e unitSystem, ref SketchLine mountEnd, bool exportPoints, bool fixPoints, bool fixGeometry)
         {
-            var treeModel = SwModel;
-            var sketchManager = treeModel.SketchManager;
+            var sketchManager = SwModel.SketchManager;
             sketchManager.Insert3DSketch(true);
             // AddToDB makes sketch entities go straight into the database without snapping or
             // inference. It is switched off again before the sketch is closed, so later
@@ -524,7 +518,7 @@ namespace DalleTra
             }
             sketchManager.AddToDB = false;
             sketchManager.Insert3DSketch(true);
-            var feat = treeModel.Extension.GetLastFeatureAdded();
+            var feat = SwModel.Extension.GetLastFeatureAdded();
 
             // Closing the sketch does not report failure directly. The last added feature is
             // compared by name (ignoring case) with the sketch opened above to confirm the sketch
@@ -701,7 +695,6 @@ namespace DalleTra
                     Log.Logger.Warning("ERROR:Invalid feature specified to generate bodies.");
                     return false;
                 }
-                var treeModel = SwModel;
                 var skProfile = (Sketch)swFeat.GetSpecificFeature2();
                 var segments = (object[])skProfile.GetSketchSegments();
                 var refPlanes = new List<RefPlane>();
@@ -719,11 +712,10 @@ namespace DalleTra
                     }
                     if (skPoint != null)
                     {
-                        var refPlane = CreatePlane(skPoint, skLine);
-                        refPlanes.Add(refPlane as RefPlane);
+                        refPlanes.Add(CreatePlane(skPoint, skLine) as RefPlane);
                     }
                 }
-                treeModel.ClearSelection2(true);
+                SwModel.ClearSelection2(true);
                 foreach (RefPlane plane in refPlanes)
                 {
                     ((Entity)plane).Select4(true, null);
@@ -731,12 +723,11 @@ namespace DalleTra
                 // The reference planes selected here are the split tools. Each plane sits
                 // perpendicular to a segment at its end point, so the body is cut at every segment
                 // end.
-                var bodies = (object[])treeModel.FeatureManager.PreSplitBody2();
-                treeModel.ClearSelection2(true);
+                var bodies = (object[])SwModel.FeatureManager.PreSplitBody2();
+                SwModel.ClearSelection2(true);
 
-                var bodyArray = new Body2[bodies.Length];
                 // Arrays to hold body and stop bodies
-                var body = bodyArray;
+                var body = new Body2[bodies.Length];
                 var clsBody = new string[bodies.Length];
                 var vertices = new Vertex[bodies.Length];
                 for (int i = 0; i < bodies.Length; i++)
@@ -747,9 +738,9 @@ namespace DalleTra
 
                 // No stop vertices and no body names are given, so the split bodies keep default
                 // names. The tubeName argument is not used here.
-                treeModel.FeatureManager.PostSplitBody(body, false, vertices, clsBody);
-                treeModel.ClearSelection2(true);
-                treeModel.EditRebuild3();
+                SwModel.FeatureManager.PostSplitBody(body, false, vertices, clsBody);
+                SwModel.ClearSelection2(true);
+                SwModel.EditRebuild3();
                 return true;
             }
             catch (Exception ex)
@@ -771,7 +762,7 @@ namespace DalleTra
                 Log.Logger.Warning("ERROR: Failed to select second reference entity while creating reference plane.");
                 return null;
             }
-            IFeature skPlane = (IFeature)SwModel.FeatureManager.InsertRefPlane((int)swRefPlaneReferenceConstraints_e.swRefPlaneReferenceConstraint_Coincident,
+            IFeature skPlane = SwModel.FeatureManager.InsertRefPlane((int)swRefPlaneReferenceConstraints_e.swRefPlaneReferenceConstraint_Coincident,
                                                             -1,
                                                             (int)swRefPlaneReferenceConstraints_e.swRefPlaneReferenceConstraint_Perpendicular,
                                                             -1,

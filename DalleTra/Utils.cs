@@ -101,7 +101,7 @@ namespace DalleTra
         {
             // center and axis must be in model coordinates (meters) in the same space as
             // inputPoint.
-            MathUtility mathUtil = app.GetMathUtility() as MathUtility;
+            MathUtility mathUtil = app.GetMathUtility();
             MathPoint ptCenter = (MathPoint)mathUtil.CreatePoint(center);
             MathVector vecAxis = (MathVector)mathUtil.CreateVector(axis);
 

@@ -66,14 +66,13 @@ namespace Point_Cloud_Importer
 
         static bool LoadScanTo3DAddin(SolidWorks.Interop.sldworks.SldWorks app)
         {
-            var tryFive = CTSolidWorks.ChangeAddinActivation(app, CTSolidWorks.Addins.ScanTo3D, true);
-            return tryFive;
+            return CTSolidWorks.ChangeAddinActivation(app, CTSolidWorks.Addins.ScanTo3D, true);
         }
 
         static bool OpenFile(SolidWorks.Interop.sldworks.SldWorks app, string filePath)
         {
             int errors = 0;
-            var doc = app.LoadFile4(filePath, null, null, ref errors);
+            app.LoadFile4(filePath, null, null, ref errors);
             // Only the errors flag decides success; the returned document is not checked.
             if (errors == 0)
                 return true;

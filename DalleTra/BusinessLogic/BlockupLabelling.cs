@@ -83,7 +83,7 @@ namespace DalleTra.BusinessLogic
 
                 double[] ptArr = point.ArrayData;
 
-                var p = TubeDrawing.CreatePoint2(ptArr[0], ptArr[1], ptArr[2]);
+                TubeDrawing.CreatePoint2(ptArr[0], ptArr[1], ptArr[2]);
                 SwSketchMgr.InsertSketch(true);
             }
         }
@@ -133,7 +133,6 @@ namespace DalleTra.BusinessLogic
             // Angle of the segment's second half in view sketch space, measured from the sketch X
             // axis; it sets both the note offset direction and the note rotation.
             noteAngle = Math.Atan2(modelEndPt.ArrayData[1] - modelMidPt.ArrayData[1], modelEndPt.ArrayData[0] - modelMidPt.ArrayData[0]);
-            _ = CTMath.ConverRadianToDegree(noteAngle);
 
             // The note is pushed perpendicular to the segment by 1.5 extension line lengths, e.g.
             // a 10 mm extension line places the note 15 mm from the leader point along (sin a,

@@ -123,10 +123,10 @@ namespace DalleTra.BusinessLogic
         {
             SwApp = swApp;
             drawModel = tubeDrawing;
-            swMath = (MathUtility)swApp.GetMathUtility();
+            swMath = swApp.GetMathUtility();
             this.outputAssembly = outputAssembly;
             swSketchMgr = drawModel.SketchManager;
-            selectionMgr = (SelectionMgr)drawModel.SelectionManager;
+            selectionMgr = drawModel.SelectionManager;
             dt = new DrawingTransforms(swMath, (DrawingDoc)drawModel);
             vdf = new ViewDataFactory();
             drawDoc = (DrawingDoc)drawModel;
@@ -161,14 +161,13 @@ namespace DalleTra.BusinessLogic
 
         private void SetBalloonOptions()
         {
-            ModelDocExtension swModelDocExt = drawModel.Extension;
             balloonOpts = drawModel.Extension.CreateBalloonOptions();
             balloonOpts.Style = (int)swBalloonStyle_e.swBS_Circular;
             balloonOpts.Size = (int)swBalloonFit_e.swBF_Tightest;
             balloonOpts.UpperTextContent = (int)swBalloonTextContent_e.swBalloonTextCustom;
             balloonOpts.ShowQuantity = false;
 
-            stackedBalloonOpts = swModelDocExt.CreateStackedBalloonOptions();
+            stackedBalloonOpts = drawModel.Extension.CreateStackedBalloonOptions();
             stackedBalloonOpts.BalloonsPerLine = 10;
             stackedBalloonOpts.StackDirection = (int)swBalloonStackDirection_e.swBalloonStackDirection_Up;
             stackedBalloonOpts.Style = (int)swBalloonStyle_e.swBS_Circular;
@@ -210,7 +209,7 @@ namespace DalleTra.BusinessLogic
                     Log.Logger.Error("PointAtModel is null");
                 // The leader point is the model position projected into view sketch space; the
                 // stacking check compares these points.
-                pt.LeaderPt = (MathPoint)dt.ModelPointToViewSketchSpace(pt.PointAtModelArr, swView);
+                pt.LeaderPt = dt.ModelPointToViewSketchSpace(pt.PointAtModelArr, swView);
                 tubeEntityBalloonPoints.Add(pt);
             }
         }
@@ -334,7 +333,7 @@ namespace DalleTra.BusinessLogic
                 drawModel.ClearSelection2(true);
                 // The view is selected before CreateText2, so the note is tied to that view.
                 drawModel.Extension.SelectByID2(swView.Name, "DRAWINGVIEW", 0, 0, 0, false, -1, null, 0);
-                Note txt = drawDoc.CreateText2(label, xLabelPosition, yLabelPosition, 0, 5 * 0.001, 0);
+                drawDoc.CreateText2(label, xLabelPosition, yLabelPosition, 0, 5 * 0.001, 0);
                 // Blank labels are skipped without moving the position, so they leave no empty
                 // line.
                 yLabelPosition = yLabelPosition - 5.25 * 0.001;
@@ -497,8 +496,6 @@ namespace DalleTra.BusinessLogic
         {
             try
             {
-                ModelDoc2 referencedModel = swView.ReferencedDocument; // This is the tube model
-
                 // Find the first tube entity which is a TrueView datum
                 TubeEntity tubeDatumEntity = trueView.TubeEntities
                     .Where(x => x.IsDatum).FirstOrDefault();
@@ -582,9 +579,9 @@ namespace DalleTra.BusinessLogic
                 {
                     Sketch s = view.GetSketch();
                     s.SetSketchEditable(true);
-                    double[] startPt = (double[])att.StartPt.ArrayData;
-                    double[] endPt = (double[])att.EndPt.ArrayData;
-                    double[] leaderPt = (double[])att.LeaderPt.ArrayData;
+                    double[] startPt = att.StartPt.ArrayData;
+                    double[] endPt = att.EndPt.ArrayData;
+                    double[] leaderPt = att.LeaderPt.ArrayData;
 
                     drawModel.CreatePoint2(endPt[0], endPt[1], endPt[2]);
                     drawModel.CreatePoint2(startPt[0], startPt[1], startPt[2]);

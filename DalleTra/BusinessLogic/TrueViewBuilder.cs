@@ -20,7 +20,7 @@ namespace DalleTra.BusinessLogic
             SwMath = swApp.GetMathUtility();
             OutputAssembly = outputAssembly;
             SwSketchMgr = TubeDrawing.SketchManager;
-            selectionMgr = (SelectionMgr)TubeDrawing.SelectionManager;
+            selectionMgr = TubeDrawing.SelectionManager;
             dt = new DrawingTransforms(SwMath, (DrawingDoc)TubeDrawing);
         }
 
@@ -97,9 +97,7 @@ namespace DalleTra.BusinessLogic
 
                         Serilog.Log.Logger.Information($"Creating true view {fullID}...");
 
-                        View view;
-
-                        view = (View)drawingDoc.CreateDrawViewFromModelView3(modelPath, "*Front", x, y, 0);
+                        View view = drawingDoc.CreateDrawViewFromModelView3(modelPath, "*Front", x, y, 0);
                         
 
                         if (view == null)
@@ -113,7 +111,7 @@ namespace DalleTra.BusinessLogic
                         // The outline is read before annotating, so viewWidth and viewHeight are
                         // the bare view size. The wrap step below uses the annotated outline for
                         // the column advance.
-                        groupOutline = (double[])view.GetOutline();
+                        groupOutline = view.GetOutline();
                         double viewWidth = groupOutline[2] - groupOutline[0];
                         double viewHeight = groupOutline[3] - groupOutline[1];
 
@@ -130,7 +128,7 @@ namespace DalleTra.BusinessLogic
                             // CreateDrawViewFromModelView3 and Position place the view by its
                             // centre, so half the width is added to keep its left edge one padding
                             // from the previous right edge.
-                            x = (double)((double)maxColumnRightmostViewPoint + horizontalPadding + viewWidth / 2);
+                            x = (double)maxColumnRightmostViewPoint + horizontalPadding + viewWidth / 2;
 
                             // Set the viewports y coordinate to the bottom half of the view.
                             y = viewHeight / 2;
@@ -142,7 +140,7 @@ namespace DalleTra.BusinessLogic
                         // OpenDoc6 returns null, the FirstFeature call throws and ends the whole
                         // run.
                         var model = SwApp.OpenDoc6(modelPath, (int)swDocumentTypes_e.swDocPART, (int)swOpenDocOptions_e.swOpenDocOptions_Silent, "", ref errs, ref warnings);
-                        var feat = (Feature)model.FirstFeature();
+                        Feature feat = model.FirstFeature();
 
                         while (feat != null)
                         {
@@ -152,7 +150,7 @@ namespace DalleTra.BusinessLogic
                                 //corresponds to the tube axis.
                                 break;
                             }
-                            feat = (Feature)feat.GetNextFeature();
+                            feat = feat.GetNextFeature();
                         }
 
                         // Without that feature the view stays placed but unannotated, and y and x
@@ -171,12 +169,12 @@ namespace DalleTra.BusinessLogic
                             Serilog.Log.Logger.Error("Failed to create TrueView annotations!");
 
                         // Set next y value above the graphical true view, or start a new column
-                        groupOutline = (double[])view.GetOutline();
+                        groupOutline = view.GetOutline();
                         // Advances by the view's height after annotation, so annotations count
                         // toward the stacking gap. Worked example: y = 0.05, outline height 0.12,
                         // padding 0.01 gives 0.18, which stays in this column only if below
                         // maxColumnHeight.
-                        double bottomOfTrueView = (double)((double)y + groupOutline[3] - groupOutline[1] + verticalPadding);
+                        double bottomOfTrueView = y + groupOutline[3] - groupOutline[1] + verticalPadding;
                         if (bottomOfTrueView < maxColumnHeight)
                             y = bottomOfTrueView;
                         else
@@ -185,7 +183,7 @@ namespace DalleTra.BusinessLogic
                             y = viewHeight / 2;
 
                             //Increment x.
-                            x += ((double)(groupOutline[2] - groupOutline[0]) + horizontalPadding);
+                            x += groupOutline[2] - groupOutline[0] + horizontalPadding;
                         }
                     }
 

@@ -43,9 +43,8 @@ namespace DalleTra.Helpers
         internal IMathPoint SheetPointToViewSpace(IMathPoint sheetPoint, IView view)
         {
             var sketch = view.GetSketch();
-            var sketchTransform = ((Sketch)sketch).ModelToSketchTransform;
-            var viewPoint = sheetPoint.MultiplyTransform(sketchTransform);
-            return viewPoint;
+            var sketchTransform = sketch.ModelToSketchTransform;
+            return sheetPoint.MultiplyTransform(sketchTransform);
         }
         internal IMathPoint SheetPointToViewSpace(double[] sheetPoint, IView view)
         {
@@ -83,13 +82,12 @@ namespace DalleTra.Helpers
                 viewPoint2.ArrayData[1] + (viewXFormDbl[1] / sheetScale),
                 (viewPoint2.ArrayData[2])
             };
-            var viewPoint3 = SwMath.CreatePoint(viewPointDbl2);
-            return viewPoint3;
+            return SwMath.CreatePoint(viewPointDbl2);
         }
         internal IMathPoint ViewSketchPointToSheetSpace(IMathPoint sketchPoint, IView view)
         {
             var sketch = view.GetSketch();
-            var sketchTransform = ((Sketch)sketch).ModelToSketchTransform;
+            var sketchTransform = sketch.ModelToSketchTransform;
             // Uses the inverse of the same transform that SheetPointToViewSpace applies forward.
             IMathPoint viewPoint = sketchPoint.MultiplyTransform(sketchTransform.Inverse());
             return ViewPointToSheetSpace(viewPoint, view);
@@ -100,8 +98,7 @@ namespace DalleTra.Helpers
             double[] sheetSize = sheet.GetProperties2();
             // Ratio of sheet scale numerator to denominator, so 1:2 gives 0.5. A zero denominator
             // yields infinity or NaN, not an exception.
-            var scale = sheetSize[2] / sheetSize[3];
-            return scale;
+            return sheetSize[2] / sheetSize[3];
         }
     }
 }
