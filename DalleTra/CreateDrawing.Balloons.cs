@@ -508,10 +508,10 @@ namespace DalleTra
                 // Each guide line sits 0.01 outside the outline, which is 10 mm in SolidWorks
                 // sheet units (metres). Every line spans the full outline plus that margin at both
                 // ends.
-                p1[0] = viewOutline[0] - 0.01;
-                p1[1] = viewOutline[1] - 0.01;
-                p2[0] = viewOutline[0] - 0.01;
-                p2[1] = viewOutline[3] + 0.01;
+                p1[0] = viewOutline[0] - Constants.DummyLineOffset;
+                p1[1] = viewOutline[1] - Constants.DummyLineOffset;
+                p2[0] = viewOutline[0] - Constants.DummyLineOffset;
+                p2[1] = viewOutline[3] + Constants.DummyLineOffset;
                 // Length is rounded to 8 places, matching the rounding used in the distance and
                 // sorting steps.
                 lineLength = Math.Round(CTMath.GetDistanceBetweenTwoPoints(new CTMath.CTPoint(p1), new CTMath.CTPoint(p2)), 8);
@@ -524,10 +524,10 @@ namespace DalleTra
                 p1[2] = 0;
                 p2 = new double[3];
                 p2[2] = 0;
-                p1[0] = viewOutline[2] + 0.01;
-                p1[1] = viewOutline[1] - 0.01;
-                p2[0] = viewOutline[2] + 0.01;
-                p2[1] = viewOutline[3] + 0.01;
+                p1[0] = viewOutline[2] + Constants.DummyLineOffset;
+                p1[1] = viewOutline[1] - Constants.DummyLineOffset;
+                p2[0] = viewOutline[2] + Constants.DummyLineOffset;
+                p2[1] = viewOutline[3] + Constants.DummyLineOffset;
                 lineLength = Math.Round(CTMath.GetDistanceBetweenTwoPoints(new CTMath.CTPoint(p1), new CTMath.CTPoint(p2)), 8);
 
                 magneticLine = new DummyMagneticLine() { StartPoint = p1, EndPoint = p2, Length = lineLength, StackDirection = swStackedBalloonDirection_e.swStackedBalloonDir_Right };
@@ -540,10 +540,10 @@ namespace DalleTra
                 p2[2] = 0;
                 // The down and up lines start at the left margin, so offsets along them run in
                 // increasing x.
-                p1[0] = viewOutline[0] - 0.01;
-                p1[1] = viewOutline[1] - 0.01;
-                p2[0] = viewOutline[2] + 0.01;
-                p2[1] = viewOutline[1] - 0.01;
+                p1[0] = viewOutline[0] - Constants.DummyLineOffset;
+                p1[1] = viewOutline[1] - Constants.DummyLineOffset;
+                p2[0] = viewOutline[2] + Constants.DummyLineOffset;
+                p2[1] = viewOutline[1] - Constants.DummyLineOffset;
                 lineLength = Math.Round(CTMath.GetDistanceBetweenTwoPoints(new CTMath.CTPoint(p1), new CTMath.CTPoint(p2)), 8);
 
                 magneticLine = new DummyMagneticLine() { StartPoint = p1, EndPoint = p2, Length = lineLength, StackDirection = swStackedBalloonDirection_e.swStackedBalloonDir_Down };
@@ -554,10 +554,10 @@ namespace DalleTra
                 p1[2] = 0;
                 p2 = new double[3];
                 p2[2] = 0;
-                p1[0] = viewOutline[0] - 0.01;
-                p1[1] = viewOutline[3] + 0.01;
-                p2[0] = viewOutline[2] + 0.01;
-                p2[1] = viewOutline[3] + 0.01;
+                p1[0] = viewOutline[0] - Constants.DummyLineOffset;
+                p1[1] = viewOutline[3] + Constants.DummyLineOffset;
+                p2[0] = viewOutline[2] + Constants.DummyLineOffset;
+                p2[1] = viewOutline[3] + Constants.DummyLineOffset;
                 lineLength = Math.Round(CTMath.GetDistanceBetweenTwoPoints(new CTMath.CTPoint(p1), new CTMath.CTPoint(p2)), 8);
 
                 magneticLine = new DummyMagneticLine() { StartPoint = p1, EndPoint = p2, Length = lineLength, StackDirection = swStackedBalloonDirection_e.swStackedBalloonDir_Up };

@@ -47,7 +47,7 @@ namespace DalleTra
                 }
 
                 List<string> tableParameterNamesCoordinates =
-                        sCoordinateTableContent?.Split(';').ToList();
+                        sCoordinateTableContent?.Split(Constants.ValueSeparator).ToList();
 
                 // Get the options for the LRA table
                 if (tubeData.Tables.IndexOf(
@@ -67,7 +67,7 @@ namespace DalleTra
                 }
 
                 List<string> tableParameterNamesLra =
-                        sLraTableContent?.Split(';').ToList();
+                        sLraTableContent?.Split(Constants.ValueSeparator).ToList();
 
                 // Get the decimal places for the tables
                 if (!int.TryParse(tubeData.TableDecimalPlacesLinear,
@@ -75,7 +75,7 @@ namespace DalleTra
                         nDecimalPlacesLinear < 1)
                 {
                     // An unparseable value or one below 1 falls back to 3 linear decimal places.
-                    nDecimalPlacesLinear = 3;
+                    nDecimalPlacesLinear = Constants.DefaultLinearDecimalPlaces;
                 }
                 // Built before the loop because both the coordinate table and the LRA table use
                 // the linear format.
@@ -87,7 +87,7 @@ namespace DalleTra
                         nDecimalPlacesAngular < 1)
                 {
                     // An unparseable value or one below 1 falls back to 1 angular decimal place.
-                    nDecimalPlacesAngular = 1;
+                    nDecimalPlacesAngular = Constants.DefaultAngularDecimalPlace;
                 }
                 string stringFormatAngular =
                     CreateStringFormat(nDecimalPlacesAngular);
@@ -111,7 +111,7 @@ namespace DalleTra
                             // so a failed coordinate table leaves its slot to the LRA table.
                             // Example: 10 entities give (10 + 5) * 0.006 = 0.090, moving posX from
                             // -0.010 to -0.100.
-                            posX -= (tubeData.Tubes[i].Entities.Length + 5) * 0.006;
+                            posX -= (tubeData.Tubes[i].Entities.Length + 5) * Constants.RowHeight;
                         }
                     }
 

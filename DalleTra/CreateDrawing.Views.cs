@@ -216,14 +216,14 @@ namespace DalleTra
                 double sheetLength = Math.Round(currSheetProps[6], 8);
                 // Creating front view
                 Log.Logger.Information("Creating front view...");
-                View frontView = swDraw.CreateDrawViewFromModelView3(activeModel.GetPathName(), "*Front",
+                View frontView = swDraw.CreateDrawViewFromModelView3(activeModel.GetPathName(), Constants.FrontViewName,
                 sheetWidth / 2, sheetLength / 2, 0);
                 if (frontView == null)
                 {
                     Log.Logger.Warning("ERROR: Failed to create front view.");
                     return false;
                 }
-                frontView.SetName2("FrontView");
+                frontView.SetName2(Constants.FrontDrawingViewName);
                 // Creating projected views
                 List<View> horiViews = new List<View>();
                 List<View> vertViews = new List<View>();
@@ -234,7 +234,7 @@ namespace DalleTra
                 // Creating top and right view
                 if (!string.IsNullOrEmpty((string)tubeData.ProjectedViews))
                 {
-                    string[] projViews = tubeData.ProjectedViews.Split(';');
+                    string[] projViews = tubeData.ProjectedViews.Split(Constants.ValueSeparator);
                     if (projViews == null)
                     {
                         Log.Logger.Warning("ERROR: Projected view name(s) not specified.");
@@ -248,13 +248,13 @@ namespace DalleTra
                     {
                         ViewType_e viewType = ViewType_e.Top;
                         View topView = CreateProjectedView(swApp, activeModel, drawModel,
-                              frontView, "*Top", viewType, sheetWidth, sheetLength);
+                              frontView, Constants.TopViewName, viewType, sheetWidth, sheetLength);
                         if (topView == null)
                         {
                             Log.Logger.Warning($"ERROR: Failed to create projected view '{viewType.ToString()}' view.");
                             return false;
                         }
-                        topView.SetName2("TopView");
+                        topView.SetName2(Constants.TopDrawingViewName);
                         vertViews.Add(topView);
                     }
                     if (projViews.Any(viewName => string.Equals(viewName, 
@@ -262,13 +262,13 @@ namespace DalleTra
                     {
                         ViewType_e viewType = ViewType_e.Side;
                         View rightView = CreateProjectedView(swApp, activeModel, drawModel,
-                                frontView, "*Right", viewType, sheetWidth, sheetLength);
+                                frontView, Constants.SideViewName, viewType, sheetWidth, sheetLength);
                         if (rightView == null)
                         {
                             Log.Logger.Warning($"ERROR: Failed to create projected view '{viewType.ToString()}' view.");
                             return false;
                         }
-                        rightView.SetName2("RightView");
+                        rightView.SetName2(Constants.SideDrawingViewName);
                         horiViews.Add(rightView);
                     }
                 }
@@ -317,8 +317,8 @@ namespace DalleTra
                 if (horiViewGap <= 0 || vertViewGap <= 0)
                 {
                     Log.Logger.Warning("ERROR: Scale too large or provided ViewGap is 0 or null");
-                    horiViewGap = 0.09; //to make some view values default
-                    vertViewGap = 0.09; //to make some view values default
+                    horiViewGap = Constants.DefaultViewGap; //to make some view values default
+                    vertViewGap = Constants.DefaultViewGap; //to make some view values default
                 }
 
                 // The outline is read as [xmin, ymin, xmax, ymax]. The front view's size is
@@ -329,13 +329,13 @@ namespace DalleTra
 
                 // Positions are view centres, so half the outline plus a fixed 0.09 margin keeps
                 // the front view's left edge 0.09 from the sheet origin.
-                viewPosition[0] = outlineLength / 2 + 0.09;
+                viewPosition[0] = outlineLength / 2 + Constants.DefaultViewGap;
                 // When a top view exists, the front view's bottom margin is fixed at 0.09 and does
                 // not use the vertical gap. That same 0.09 is added in the top view's position
                 // below, so the two formulas must change together.
                 if (vertViews.Count > 1)
                 {
-                    viewPosition[1] = outlineHeight / 2 + 0.09;
+                    viewPosition[1] = outlineHeight / 2 + Constants.DefaultViewGap;
                 }
                 else
                 {
@@ -369,7 +369,7 @@ namespace DalleTra
                     // plus the full front view height, plus half the top view height, plus the
                     // gap. E.g. with a front view 0.2 high, a top view 0.1 high and a gap of 0.03,
                     // the top view centre sits at 0.09 + 0.2 + 0.05 + 0.03 = 0.37.
-                    viewPosition[1] = 0.09 + outlineHeight + curoutlineHeight / 2 + vertViewGap;
+                    viewPosition[1] = Constants.DefaultViewGap + outlineHeight + curoutlineHeight / 2 + vertViewGap;
                     vertViews[1].Position = viewPosition;
                 }
 
@@ -401,7 +401,7 @@ namespace DalleTra
                     double viewHeight = Math.Round(outline[3] - outline[1], 8);
                     outlineHeight += viewHeight;
                 }
-                outlineHeight = outlineHeight + 0.09 + 0.02;
+                outlineHeight = outlineHeight + Constants.DefaultViewGap + 0.02;
                 return Math.Round((sheetHeight - outlineHeight) / (vertViews.Count), 8);
             }
             catch (Exception ex)

@@ -147,7 +147,7 @@ namespace DalleTra.BusinessLogic
         {
             try
             {
-                List<string> tubeViews = tube.BlockupLabels.Views.Split(';').ToList();
+                List<string> tubeViews = tube.BlockupLabels.Views.Split(Constants.ValueSeparator).ToList();
 
                 foreach (ViewLabellingData vlData in viewsLabellingData)
                 {
@@ -320,11 +320,11 @@ namespace DalleTra.BusinessLogic
             // LabelViews catches that, which also stops labelling for every tube that follows.
             switch (view.Name)
             {
-                case "RightView":
+                case Constants.SideDrawingViewName:
                     return buLabel.DepthOffsets.Side;
-                case "TopView":
+                case Constants.TopDrawingViewName:
                     return buLabel.DepthOffsets.Top;
-                case "FrontView":
+                case Constants.FrontDrawingViewName:
                     return buLabel.DepthOffsets.Front;
                 default:
                     throw new Exception("Attempted to process a view with non default view name");
@@ -483,12 +483,12 @@ namespace DalleTra.BusinessLogic
 
             switch (view.Name)
             {
-                case "RightView":
+                case Constants.SideDrawingViewName:
                     viewType = ViewType_e.Side;
                     floorBoundVector = SwMath.CreateVector(new double[] { -1, 0, 0 });
                     floorBoundDirection = "-X";
                     break;
-                case "TopView":
+                case Constants.TopDrawingViewName:
                     viewType = ViewType_e.Top;
                     floorBoundVector = SwMath.CreateVector(new double[] { 0, -1, 0 });
                     floorBoundDirection = "-Y";
@@ -507,9 +507,9 @@ namespace DalleTra.BusinessLogic
         {
             switch (view.Name)
             {
-                case "RightView":
+                case Constants.SideDrawingViewName:
                     return Vector3.Negate(Vector3.UnitX);
-                case "TopView":
+                case Constants.TopDrawingViewName:
                     return Vector3.Negate(Vector3.UnitY);
                 default:
                     return Vector3.Negate(Vector3.UnitZ);

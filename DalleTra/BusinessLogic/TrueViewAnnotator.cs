@@ -321,7 +321,7 @@ namespace DalleTra.BusinessLogic
             // text with a 5% gap (5.25 mm pitch); the start leaves room for nLabels + 1 lines, so
             // with 2 labels the first sits 15.75 mm above the outline and the next 10.5 mm above
             // it.
-            double yLabelPosition = viewOutline[3] + (nLabels + 1) * 1.05 * 0.005;
+            double yLabelPosition = viewOutline[3] + (nLabels + 1) * 1.05 * Constants.TrueViewLabelTextHeight;
             for (int i = 0; i < trueView.Labels.Length; i++)
             {
                 string label = trueView.Labels[i];
@@ -333,10 +333,10 @@ namespace DalleTra.BusinessLogic
                 drawModel.ClearSelection2(true);
                 // The view is selected before CreateText2, so the note is tied to that view.
                 drawModel.Extension.SelectByID2(swView.Name, "DRAWINGVIEW", 0, 0, 0, false, -1, null, 0);
-                drawDoc.CreateText2(label, xLabelPosition, yLabelPosition, 0, 5 * 0.001, 0);
+                drawDoc.CreateText2(label, xLabelPosition, yLabelPosition, 0, Constants.TrueViewLabelTextHeight, 0);
                 // Blank labels are skipped without moving the position, so they leave no empty
                 // line.
-                yLabelPosition = yLabelPosition - 5.25 * 0.001;
+                yLabelPosition = yLabelPosition - 1.05 * Constants.TrueViewLabelTextHeight;
             }
 
 

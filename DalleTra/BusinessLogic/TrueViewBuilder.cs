@@ -97,7 +97,7 @@ namespace DalleTra.BusinessLogic
 
                         Serilog.Log.Logger.Information($"Creating true view {fullID}...");
 
-                        View view = drawingDoc.CreateDrawViewFromModelView3(modelPath, "*Front", x, y, 0);
+                        View view = drawingDoc.CreateDrawViewFromModelView3(modelPath, Constants.FrontViewName, x, y, 0);
                         
 
                         if (view == null)
