@@ -1,15 +1,10 @@
 using CADSharpTools;
 using Serilog;
-using Serilog.Core;
 using SolidWorks.Interop.sldworks;
 using SolidWorks.Interop.swconst;
 using System;
-using System.Collections.Concurrent;
 using System.Linq;
-using System.Windows.Forms;
-using System.Diagnostics;
 using System.IO;
-using System.Reflection;
 namespace DalleTra
 {
     partial class CreateDrawing

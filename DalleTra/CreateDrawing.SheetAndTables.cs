@@ -1,15 +1,9 @@
-using CADSharpTools.SolidWorks.Utilities;
 using Serilog;
-using Serilog.Core;
-using Serilog.Events;
-using Serilog.Sinks.SystemConsole.Themes;
 using SolidWorks.Interop.sldworks;
 using SolidWorks.Interop.swconst;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Numerics;
-using System.Xml.Serialization;
 
 namespace DalleTra
 {

@@ -1,7 +1,4 @@
-using CADSharpTools.Solidworks.AlgorithmCommands;
-using CADSharpTools.Solidworks.AlgorithmCommands.Models;
 using SolidWorks.Interop.sldworks;
-using SolidWorks.Interop.swconst;
 using System;
 using System.Collections.Generic;
 using System.Linq;

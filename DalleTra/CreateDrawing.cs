@@ -1,7 +1,5 @@
 using System;
 using DalleTra.BusinessLogic;
-using Serilog;
-using Microsoft.Win32;
 using SolidWorks.Interop.sldworks;
 using SolidWorks.Interop.swconst;
 

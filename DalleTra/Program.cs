@@ -3,9 +3,6 @@ using Serilog;
 using System.IO;
 using System.Windows.Forms;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.Runtime.CompilerServices;
-using System.Dynamic;
 using SolidWorks.Interop.sldworks;
 using SolidWorks.Interop.swconst;
 

@@ -1,4 +1,3 @@
-using SolidWorks.Interop.sldworks;
 using SolidWorks.Interop.swconst;
 using System;
 using System.Xml.Serialization;

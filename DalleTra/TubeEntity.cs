@@ -1,4 +1,3 @@
-using CADSharp;
 using System;
 using System.Xml.Serialization;
 

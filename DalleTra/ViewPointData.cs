@@ -1,6 +1,4 @@
-using Serilog;
 using SolidWorks.Interop.sldworks;
-using SolidWorks.Interop.swconst;
 using System.Collections.Generic;
 
 namespace DalleTra

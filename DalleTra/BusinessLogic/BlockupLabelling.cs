@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Numerics;
-using File = System.IO.File;
 
 namespace DalleTra.BusinessLogic
 {
