@@ -273,8 +273,8 @@ namespace DalleTra
             }
             catch (Exception ex)
             {
-                // Exceptions are logged and swallowed, so the finally block still runs and logs
-                // "Success" after a failure too.
+                // Exceptions are logged and swallowed. The log is closed here, so the "Success"
+                // that the finally block logs is not written after a failure.
                 Log.Logger.Error("Unhandled exception. " + ex.Message);
                 Log.Logger.Debug(ex.Message + " " + ex.StackTrace);
                 Log.CloseAndFlush();

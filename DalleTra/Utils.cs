@@ -8,7 +8,7 @@ using System.Xml.Serialization;
 namespace DalleTra
 {
     /// <summary>
-    /// Stateless helpers shared by the tube add-in. Point arrays are ordered X, Y, Z, and
+    /// Stateless helpers shared by the tube builder. Point arrays are ordered X, Y, Z, and
     /// SolidWorks geometry works in meters.
     /// </summary>
     public static class Utils

@@ -6,10 +6,10 @@ namespace DalleTra.Helpers
     {
         private MathUtility SwMath;
         private DrawingDoc drawingDoc;
-        public DrawingTransforms(MathUtility mu, DrawingDoc DrawingDoc)
+        public DrawingTransforms(MathUtility mathUtility, DrawingDoc drawing)
         {
-            SwMath = mu;
-            drawingDoc = DrawingDoc;
+            SwMath = mathUtility;
+            drawingDoc = drawing;
         }
         internal IMathPoint ModelPointToViewSketchSpace(IMathPoint point, IView view)
         {
