@@ -331,8 +331,7 @@ namespace DalleTra
                 // the front view's left edge 0.09 from the sheet origin.
                 viewPosition[0] = outlineLength / 2 + Constants.DefaultViewGap;
                 // When a top view exists, the front view's bottom margin is fixed at 0.09 and does
-                // not use the vertical gap. That same 0.09 is added in the top view's position
-                // below, so the two formulas must change together.
+                // not use the vertical gap.
                 if (vertViews.Count > 1)
                 {
                     viewPosition[1] = outlineHeight / 2 + Constants.DefaultViewGap;
@@ -365,11 +364,10 @@ namespace DalleTra
                     double curoutlineLength = outline[2] - outline[0];
                     double curoutlineHeight = outline[3] - outline[1];
                     viewPosition[0] = frontX;
-                    // The top view's vertical position stacks above the front view: 0.09 offset,
-                    // plus the full front view height, plus half the top view height, plus the
-                    // gap. E.g. with a front view 0.2 high, a top view 0.1 high and a gap of 0.03,
-                    // the top view centre sits at 0.09 + 0.2 + 0.05 + 0.03 = 0.37.
-                    viewPosition[1] = Constants.DefaultViewGap + outlineHeight + curoutlineHeight / 2 + vertViewGap;
+                    // The top view's bottom edge sits one gap above the front view's top edge. E.g.
+                    // with a front view 0.2 high centred at 0.19, a top view 0.1 high and a gap of
+                    // 0.03, y = 0.19 + 0.1 + 0.03 + 0.05 = 0.37.
+                    viewPosition[1] = frontY + (outlineHeight / 2) + vertViewGap + (curoutlineHeight / 2);
                     vertViews[1].Position = viewPosition;
                 }
 
